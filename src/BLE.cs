@@ -1,0 +1,9 @@
+namespace Server
+{
+    /// <summary>
+    /// Has no members yet.
+    /// </summary>
+    public class BLE
+    {
+    }
+}

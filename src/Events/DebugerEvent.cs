@@ -1,0 +1,12 @@
+namespace Server.Events
+{
+    public class DebugerEvent : BaseEventArgs
+    {
+        public string Message;
+        public DebugerEvent(string message)
+        {
+            Message = message;
+
+        }
+    }
+}

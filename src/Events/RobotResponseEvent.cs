@@ -1,0 +1,6 @@
+namespace Server.Events
+{
+    public class RobotResponseEvent : BaseEventArgs
+    {
+    }
+}
