@@ -5,6 +5,9 @@ namespace Server {
     public partial class RcAPI : RobotAPI {
         private const int API_MSG_TYPE_RC_TELEMETRY_DRIVE_RIGHT_PWM = 16;
 
+        public RcAPI(GlobalVariables.ConnectionType connection_type) : base(connection_type) {
+        }
+
         public override void Analyze_incoming_bit_message(byte[] incoming_packet) {
             // The word at byte offset 6 is stored unsigned, unlike the signed parameters that
             // follow.

@@ -163,9 +163,8 @@ namespace Server
             Acknowledge_recived = false;
             Debug_info = new GlobalVariables.DebugInfoType();
             found_robot = GlobalVariables.RobotType.None;
-            // The hh format is a 12-hour clock with no AM/PM marker. Sessions started twelve hours
-            // apart can therefore share one debug text file name.
-            Debug_date_time_now = DateTime.Now.ToString("yyyyMMdd_hhmmss");
+            // The HH format is a 24-hour clock, so every session gets its own debug text file.
+            Debug_date_time_now = DateTime.Now.ToString("yyyyMMdd_HHmmss");
             // Clears the per-table row tracking. The "User Selection" entry is preset so that
             // table never goes through the first-time path in
             // Add_debug_param_to_excel_saving_dictionary.
@@ -595,6 +594,11 @@ namespace Server
             // reply to an older request therefore lands in the newest slot.
             Response_info[message_id].api_parameters[Requested_eeprom_param_index].parameter = GlobalFunctions.Convert_byte_array_to_slong_value(incoming_packet, GlobalVariables.ROBOT_EEPROM_PARAM_OFFSET);
             Requested_eeprom_param_value = (int)GlobalFunctions.Convert_byte_array_to_slong_value(incoming_packet, GlobalVariables.ROBOT_EEPROM_PARAM_OFFSET);
+            // The value is also cached by id for the logs and Manager.
+            GlobalVariables.APIEepromParameterType cached_param = GlobalVariables.Eeprom_param_values.Find(param => param.parameter_id == Requested_eeprom_param_index);
+            if (cached_param == null)
+                GlobalVariables.Eeprom_param_values.Add(cached_param = new GlobalVariables.APIEepromParameterType() { parameter_id = Requested_eeprom_param_index });
+            cached_param.parameter_value = Requested_eeprom_param_value;
             Eeprom_params_received.Set();
         }
         public virtual void Analyze_incoming_eeprom_string_get_message(byte[] incoming_packet)
@@ -962,8 +966,8 @@ namespace Server
                 Manager.Add_line_to_log_file("Robot Connection", ((GlobalVariables.RobotType)(incoming_packet[4])).ToString());
                 Manager.Add_data_to_log("Robot Connection", ((GlobalVariables.RobotType)(incoming_packet[4])).ToString(), "Update_robot_configuration");
 
-                // This stores Manager.Robot_info.Robot_type, which this method does not set from
-                // the packet, so the value may be the previous one.
+                // The family byte sets Manager.Robot_info.Robot_type, which the family slot stores.
+                Manager.Robot_info.Robot_type = (GlobalVariables.RobotType)incoming_packet[4];
                 Response_info[Manager.Get_robot_api_message_id("robot_configuration")].api_parameters[(int)RobotConfigurationParameters.family_type].parameter = (int)Manager.Robot_info.Robot_type;
                 Response_info[Manager.Get_robot_api_message_id("robot_configuration")].api_parameters[(int)RobotConfigurationParameters.software_configuration_id].parameter = Manager.Robot_info.Software_configuration_id;
                 Response_info[Manager.Get_robot_api_message_id("robot_configuration")].api_parameters[(int)RobotConfigurationParameters.software_version_release_id].parameter = Manager.Robot_info.Software_release_id;
@@ -1146,6 +1150,7 @@ namespace Server
             return Wait_for_acknowledge(max_waiting_time);
         }
         public virtual void Robot_get_special_information(int type) { }
+        public virtual bool Robot_get_rom_crc(bool wait_for_ack = false, Int32 max_waiting_time = 500) { return false; }
         public virtual bool Robot_get_eeprom_string(int string_id, bool wait_for_ack = false, int max_waiting_time = 500)
         {
             byte[] string_id_byte = GlobalFunctions.Convert_short_value_to_byte_array((short)string_id);
@@ -1220,11 +1225,10 @@ namespace Server
                 outgoing_packets.Add(parameter);
             }
 
+            // Reset before queuing, so an acknowledge that comes back very fast is not missed.
+            Acknowledge_recived_auto_reset_event.Reset();
             Robot_packet_send(Robot_prepare_packet_to_send(Manager.Get_robot_api_message_id("eeprom_string_set"), 0, 0, outgoing_packets, param_id, (byte)RobotAPI.EepromParameterBitmap.bitmap_type_fixed_id));
 
-            // Reset after queuing, so an acknowledge that comes back very fast is missed and the
-            // call returns false.
-            Acknowledge_recived_auto_reset_event.Reset();
             if (Acknowledge_recived_auto_reset_event.WaitOne(500))
             {
                 return true;
@@ -1292,9 +1296,8 @@ namespace Server
 
             param_2 |= (byte)(mow_enabled_left << 1);//bit 1 = enable / disable left mow
             param_2 |= (byte)(param_1 << 2);//bit 2 and 3 = command source
-            // The counter is shifted into bits 3 and up, so values from 1 onward overlap the
-            // source bits. Counters from 8 to 14 are also cut off at the byte edge.
-            param_2 |= (byte)(Remote_control_safety_counter << 3);
+            // The 4-bit counter goes into bits 4 to 7, above the source bits.
+            param_2 |= (byte)(Remote_control_safety_counter << 4);
 
             List<byte> parameters = new List<byte>() { speed, 0, 0 };
             Robot_packet_send(Robot_prepare_packet_to_send(Manager.Get_robot_api_message_id("remote_control"), param_2, heading, parameters));

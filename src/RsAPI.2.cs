@@ -7,6 +7,15 @@ namespace Server
 {
     public partial class RsAPI : RobotAPI
     {
+        public RsAPI(GlobalVariables.ConnectionType connection_type) : base(connection_type)
+        {
+        }
+
+        /// <summary>
+        /// The column names follow BatteryRunTimeLogColumns, in its order.
+        /// </summary>
+        public override string[] Battery_run_time_log_table_columns { get { return Enum.GetNames(typeof(BatteryRunTimeLogColumns)); } }
+
         public override DataTable Get_battery_run_time_log_table()
         {
             DataTable return_table = GlobalFunctions.Get_table_with_columns(Battery_run_time_log_table_columns);
@@ -256,6 +265,11 @@ namespace Server
             normal_test = 1,
             failure_test = 2,
             final_test = 3
+        }
+
+        public enum ExternalDataType
+        {
+            current_date_and_time = 0
         }
 
         public enum DriveCommandIdType

@@ -6,6 +6,47 @@ namespace Server
 {
     public partial class RsAPI : RobotAPI 
     {
+        private const int API_MSG_TYPE_RS_TELEMETRY_ROBOT_BUTTONS = 13;
+        private const int API_MSG_TYPE_RS_TELEMETRY_SOFTWARE_VERSION = 14;
+        private const int API_MSG_TYPE_RS_TELEMETRY_SOFTWARE_VERSION_RELEASE_ID = 15;
+        private const int API_MSG_TYPE_RS_TELEMETRY_HARDWARE_VERSION_ID = 17;
+        private const int API_MSG_TYPE_RS_TELEMETRY_DRIVE_LEFT_PWM = 18;
+        private const int API_MSG_TYPE_RS_TELEMETRY_DRIVE_RIGHT_PWM = 19;
+        private const int API_MSG_TYPE_RS_TELEMETRY_DRIVE_LEFT_CURRENT = 20;
+        private const int API_MSG_TYPE_RS_TELEMETRY_DRIVE_RIGHT_CURRENT = 22;
+        private const int API_MSG_TYPE_RS_TELEMETRY_DRIVE_LEFT_SPEED = 24;
+        private const int API_MSG_TYPE_RS_TELEMETRY_DRIVE_RIGHT_SPEED = 25;
+        private const int API_MSG_TYPE_RS_TELEMETRY_DRIVE_OVERCURRENT = 26;
+        private const int API_MSG_TYPE_RS_TELEMETRY_MOW_LEFT_PWM = 27;
+        private const int API_MSG_TYPE_RS_TELEMETRY_MOW_RIGHT_PWM = 28;
+        private const int API_MSG_TYPE_RS_TELEMETRY_MOW_LEFT_SPEED = 29;
+        private const int API_MSG_TYPE_RS_TELEMETRY_MOW_RIGHT_SPEED = 31;
+        private const int API_MSG_TYPE_RS_TELEMETRY_MOW_LEFT_CURRENT = 33;
+        private const int API_MSG_TYPE_RS_TELEMETRY_MOW_RIGHT_CURRENT = 35;
+        private const int API_MSG_TYPE_RS_TELEMETRY_MOW_LEFT_TEMPERATURE = 37;
+        private const int API_MSG_TYPE_RS_TELEMETRY_MOW_RIGHT_TEMPERATURE = 38;
+        private const int API_MSG_TYPE_RS_TELEMETRY_MOW_OVERCURRENT = 39;
+        private const int API_MSG_TYPE_RS_TELEMETRY_ACCELEROMETER_X = 40;
+        private const int API_MSG_TYPE_RS_TELEMETRY_ACCELEROMETER_Y = 42;
+        private const int API_MSG_TYPE_RS_TELEMETRY_ACCELEROMETER_Z = 44;
+        private const int API_MSG_TYPE_RS_TELEMETRY_WIRE_STATE = 46;
+        private const int API_MSG_TYPE_RS_TELEMETRY_WIRE_LEFT_AMPLITUDE = 47;
+        private const int API_MSG_TYPE_RS_TELEMETRY_WIRE_RIGHT_AMPLITUDE = 48;
+        private const int API_MSG_TYPE_RS_TELEMETRY_WIRE_GAIN = 49;
+        private const int API_MSG_TYPE_RS_TELEMETRY_WIRE_LEFT_IN_OUT_COUNT = 51;
+        private const int API_MSG_TYPE_RS_TELEMETRY_DRIVE_ODO_ROBOT_HEADING_DIRECTION = 55;
+        private const int API_MSG_TYPE_RS_TELEMETRY_DRIVE_ODO_ACCUMULATE_DISTANCE = 57;
+        private const int API_MSG_TYPE_RS_TELEMETRY_DRIVE_ODO_LEFT_TICKS = 61;
+        private const int API_MSG_TYPE_RS_TELEMETRY_DRIVE_ODO_RIGHT_TICKS = 65;
+        private const int API_MSG_TYPE_RS_TELEMETRY_HUMIDITY_READING = 69;
+        private const int API_MSG_TYPE_RS_TELEMETRY_FRONT_WHEEL_ODO_TICKS = 70;
+        private const int API_MSG_TYPE_RS_TELEMETRY_HANDLE_STATE = 74;
+        private const int API_MSG_TYPE_RS_TELEMETRY_HANDLE_READING = 75;
+        private const int API_MSG_TYPE_RS_TELEMETRY_BATTERY_VOLT = 77;
+        private const int API_MSG_TYPE_RS_TELEMETRY_BATTERY_CELL_5_VOLT = 87;
+        private const int API_MSG_TYPE_RS_TELEMETRY_CHARGE_PWM = 107;
+        private const int API_MSG_TYPE_RS_TELEMETRY_MAINBOARD_TEMPERATURE = 117;
+
         #region INCOMING MESSAGE HANDLERS
         #region Bit Incoming Packet Handler
         /// <summary>
@@ -160,7 +201,7 @@ namespace Server
                 case MiscellaneousType.battery_current_calibration:
                     // Sign-converted, so the stored value can be negative.
                     Response_info[API_MSG_TYPE_RS_TELEMETRY_DRIVE_RIGHT_CURRENT].api_parameters[1].parameter = GlobalFunctions.Convert_ushort_to_short(GlobalFunctions.Convert_byte_array_to_ushort_value(incoming_packet, 8));
-                    Response_info[API_MSG_TYPE_RS_TELEMETRY_DRIVE_RIGHT_CURRENT].api_parameters[1].parameter = GlobalFunctions.Convert_ushort_to_short(GlobalFunctions.Convert_byte_array_to_ushort_value(incoming_packet, 10));
+                    Response_info[API_MSG_TYPE_RS_TELEMETRY_DRIVE_RIGHT_CURRENT].api_parameters[2].parameter = GlobalFunctions.Convert_ushort_to_short(GlobalFunctions.Convert_byte_array_to_ushort_value(incoming_packet, 10));
                     break;
                 case MiscellaneousType.mow_configuration:
                     Response_info[API_MSG_TYPE_RS_TELEMETRY_DRIVE_RIGHT_CURRENT].api_parameters[1].parameter = incoming_packet[8];

@@ -113,5 +113,17 @@ namespace Server.Properties {
                 this["Remote_access_robot_serial_number"] = value;
             }
         }
+
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("http://localhost:8080/")]
+        public string Robot_http_address {
+            get {
+                return ((string)(this["Robot_http_address"]));
+            }
+            set {
+                this["Robot_http_address"] = value;
+            }
+        }
     }
 }
