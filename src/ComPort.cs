@@ -21,6 +21,8 @@ namespace Server
         {
             if (instance == null)
                 instance = new ComPort();
+            // The new API's reader starts at the ring's beginning, so the ring starts anew too.
+            instance.Receive_buffer_cyclic_index = 0;
             incoming_byte_auto_reset_event = instance.Incoming_byte_auto_reset_event;
             return instance;
         }
