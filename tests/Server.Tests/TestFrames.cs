@@ -23,12 +23,20 @@ namespace Server.Tests
             return frame.ToArray();
         }
 
-        public static List<Events.BaseEventArgs> Published(System.Action action)
+        /// <summary>
+        /// The events Manager publishes during the action, and until the condition holds of them.
+        /// </summary>
+        public static List<Events.BaseEventArgs> Published(System.Action action, System.Func<List<Events.BaseEventArgs>, bool> until = null)
         {
             List<Events.BaseEventArgs> published = new List<Events.BaseEventArgs>();
             System.EventHandler<Events.BaseEventArgs> handler = (sender, e) => { lock (published) published.Add(e); };
             Manager.Event_published += handler;
-            try { action(); }
+            try
+            {
+                action();
+                if (until != null)
+                    RobotLine.Until(() => { lock (published) return until(published); });
+            }
             finally { Manager.Event_published -= handler; }
             return published;
         }
