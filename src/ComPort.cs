@@ -51,6 +51,7 @@ namespace Server
                 }
                 catch (UnauthorizedAccessException)
                 {
+                    // Find_robot records a port that denies access as locked.
                     throw;
                 }
                 catch (Exception ex)

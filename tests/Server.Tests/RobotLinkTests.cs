@@ -219,6 +219,8 @@ namespace Server.Tests
                     Assert.Equal("7", telemetry.Rows[telemetry.Rows.Count - 1]["Seven"]);
                     Assert.True(Manager.Debug_params_to_save["User Selection"].Columns.Contains("Counter"));
 
+                    // One file a session: the name carries the 24-hour clock.
+                    Assert.InRange((DateTime.ParseExact(RobotAPI.Debug_date_time_now, "yyyyMMdd_HHmmss", null) - DateTime.Now).TotalMinutes, -60, 1);
                     string[] debug_file = File.ReadAllLines(Path.Combine(Manager.Application_local_folder_path, "Temp", RobotAPI.Debug_date_time_now + ".txt"));
                     Assert.Contains(debug_file, row => row.StartsWith("robot debug "));
                     Assert.Contains(debug_file, row => row.StartsWith("100 1 1 ") && row.EndsWith(" 7"));
