@@ -48,14 +48,15 @@ namespace StandIn.Data
             database_file = Database_file(out server_folder);
             Sqlite = new SqliteConnection("Data Source=" + database_file);
             Sqlite.Open();
-            Execute("ATTACH DATABASE ':memory:' AS sys; ATTACH DATABASE ':memory:' AS INFORMATION_SCHEMA;" +
+            // SQL Server's catalog views on a server's connection, Jet's MSysObjects on a file's.
+            Execute(server_folder != null ? "ATTACH DATABASE ':memory:' AS sys; ATTACH DATABASE ':memory:' AS INFORMATION_SCHEMA;" +
                 "CREATE TABLE sys.databases (name TEXT); CREATE TABLE sys.tables (name TEXT, object_id INTEGER);" +
                 "CREATE TABLE sys.objects (name TEXT, object_id INTEGER, type TEXT, modify_date TEXT);" +
                 "CREATE TABLE sys.columns (object_id INTEGER, name TEXT, column_id INTEGER);" +
                 "CREATE TABLE sys.extended_properties (major_id INTEGER, minor_id INTEGER, name TEXT, value TEXT);" +
                 "CREATE TABLE sys.dm_db_index_usage_stats (object_id INTEGER, last_user_update TEXT);" +
-                "CREATE TABLE INFORMATION_SCHEMA.COLUMNS (TABLE_NAME TEXT, COLUMN_NAME TEXT, DATA_TYPE TEXT);" +
-                "CREATE TEMP TABLE MSysObjects (Name TEXT, DateUpdate TEXT);");
+                "CREATE TABLE INFORMATION_SCHEMA.COLUMNS (TABLE_NAME TEXT, COLUMN_NAME TEXT, DATA_TYPE TEXT);"
+                : "CREATE TEMP TABLE MSysObjects (Name TEXT, DateUpdate TEXT);");
         }
 
         public void Close()
@@ -84,13 +85,37 @@ namespace StandIn.Data
         /// </summary>
         internal void Refresh_catalog()
         {
-            Execute("DELETE FROM sys.databases; DELETE FROM sys.tables; DELETE FROM sys.objects; DELETE FROM sys.columns;" +
-                "DELETE FROM sys.dm_db_index_usage_stats; DELETE FROM INFORMATION_SCHEMA.COLUMNS; DELETE FROM MSysObjects;");
-            if (server_folder != null)
+            if (server_folder == null)
+                Execute("DELETE FROM MSysObjects;");
+            else
             {
+                Execute("DELETE FROM sys.databases; DELETE FROM sys.tables; DELETE FROM sys.objects; DELETE FROM sys.columns;" +
+                    "DELETE FROM sys.dm_db_index_usage_stats; DELETE FROM INFORMATION_SCHEMA.COLUMNS;");
                 foreach (string file in Directory.GetFiles(server_folder, "*.db"))
                     Execute("INSERT INTO sys.databases VALUES (@v0)", Path.GetFileNameWithoutExtension(file));
             }
+            foreach (KeyValuePair<long, string> table in Tables())
+            {
+                object write_time = Write_time(table.Value), data_write_time = Write_time(table.Value + "|data");
+                if (server_folder == null)
+                {
+                    Execute("INSERT INTO MSysObjects VALUES (@v0, @v1);", table.Value, write_time);
+                    continue;
+                }
+                Execute("INSERT INTO sys.tables VALUES (@v0, @v1); INSERT INTO sys.objects VALUES (@v0, @v1, 'U', @v2);", table.Value, table.Key, write_time);
+                // A table counts as used once rows are written to it; until then it has no usage row.
+                if (data_write_time != DBNull.Value)
+                    Execute("INSERT INTO sys.dm_db_index_usage_stats VALUES (@v0, @v1);", table.Key, data_write_time);
+                Execute("INSERT INTO sys.columns SELECT @v1, name, cid + 1 FROM pragma_table_info(@v0);" +
+                    "INSERT INTO INFORMATION_SCHEMA.COLUMNS SELECT @v0, name, lower(type) FROM pragma_table_info(@v0);", table.Value, table.Key);
+            }
+        }
+
+        /// <summary>
+        /// The tables of the database, by rowid and name.
+        /// </summary>
+        internal List<KeyValuePair<long, string>> Tables()
+        {
             List<KeyValuePair<long, string>> tables = new List<KeyValuePair<long, string>>();
             using (SqliteCommand command = new SqliteCommand("SELECT rowid, name FROM main.sqlite_master WHERE type = 'table' AND name NOT LIKE 'sqlite_%'", Sqlite))
             using (SqliteDataReader reader = command.ExecuteReader())
@@ -98,22 +123,23 @@ namespace StandIn.Data
                 while (reader.Read())
                     tables.Add(new KeyValuePair<long, string>(reader.GetInt64(0), reader.GetString(1)));
             }
-            foreach (KeyValuePair<long, string> table in tables)
-            {
-                DateTime last_write;
-                object write_time = last_writes.TryGetValue(database_file + "|" + table.Value, out last_write) ? (object)last_write.ToString("yyyy-MM-dd HH:mm:ss.fff") : DBNull.Value;
-                Execute("INSERT INTO sys.tables VALUES (@v0, @v1); INSERT INTO sys.objects VALUES (@v0, @v1, 'U', @v2);" +
-                    "INSERT INTO sys.dm_db_index_usage_stats VALUES (@v1, @v2); INSERT INTO MSysObjects VALUES (@v0, @v2);", table.Value, table.Key, write_time);
-                Execute("INSERT INTO sys.columns SELECT @v1, name, cid + 1 FROM pragma_table_info(@v0);" +
-                    "INSERT INTO INFORMATION_SCHEMA.COLUMNS SELECT @v0, name, lower(type) FROM pragma_table_info(@v0);", table.Value, table.Key);
-            }
+            return tables;
+        }
+
+        object Write_time(string table)
+        {
+            DateTime last_write;
+            return last_writes.TryGetValue(database_file + "|" + table, out last_write) ? (object)last_write.ToString("yyyy-MM-dd HH:mm:ss.fff") : DBNull.Value;
         }
 
         internal void Record_write(string sql)
         {
             Match target = Regex.Match(sql, @"^\s*(INSERT\s+INTO|UPDATE|DELETE\s+FROM|ALTER\s+TABLE|CREATE\s+TABLE)\s+\[?([^\]\s(]+)", RegexOptions.IgnoreCase);
-            if (target.Success)
-                last_writes[database_file + "|" + target.Groups[2].Value] = DateTime.Now;
+            if (!target.Success)
+                return;
+            last_writes[database_file + "|" + target.Groups[2].Value] = DateTime.Now;
+            if (!Regex.IsMatch(target.Groups[1].Value, "^(ALTER|CREATE)", RegexOptions.IgnoreCase))
+                last_writes[database_file + "|" + target.Groups[2].Value + "|data"] = DateTime.Now;
         }
     }
 
