@@ -31,6 +31,9 @@ namespace Server.API
         {
             String roaming = Environment.GetEnvironmentVariable("APPDATA");
 
+            // A connection still open from an outer call, as in Backup_sql_table_to_mdb_files, is
+            // closed before it is replaced.
+            ole_db_params.Connection?.Dispose();
             ole_db_params.Update_command = new OleDbCommand();
             ole_db_params.Data_adapter = new OleDbDataAdapter();
             ole_db_params.Select_command = new OleDbCommand();
@@ -213,7 +216,7 @@ namespace Server.API
 
             Disconnect();
 
-            if (data_table.Rows[0][column_requested] == System.DBNull.Value)
+            if (data_table.Rows.Count == 0 || data_table.Rows[0][column_requested] == System.DBNull.Value)
                 return "";
             else
                 return data_table.Rows[0][column_requested].ToString();
@@ -279,13 +282,13 @@ namespace Server.API
 
             List<object> ModelsList = new List<object>();
 
-            ole_db_params.Select_command.Connection = ole_db_params.Connection;
-            ole_db_params.Select_command.CommandText = "SELECT * FROM sys.Tables WHERE name NOT IN ('sysdiagrams') AND name NOT LIKE 'Temp%' AND name NOT LIKE '%ReturnGrid%'";
-            ole_db_params.Data_adapter.SelectCommand = ole_db_params.Select_command;
+            // Jet has no sys.Tables: the provider's tables rowset lists the user tables.
+            DataView tables = ole_db_params.Connection.GetOleDbSchemaTable(OleDbSchemaGuid.Tables, new object[] { null, null, null, "TABLE" }).DefaultView;
+            tables.RowFilter = "TABLE_NAME NOT IN ('sysdiagrams') AND TABLE_NAME NOT LIKE 'Temp%' AND TABLE_NAME NOT LIKE '%ReturnGrid%'";
 
             ((System.ComponentModel.ISupportInitialize)(dataSet)).BeginInit();
             dataTable.Locale = System.Globalization.CultureInfo.InvariantCulture;
-            ole_db_params.Data_adapter.Fill(dataTable);
+            dataTable.Merge(tables.ToTable(false, "TABLE_NAME"));
 
             DataRowCollection rows = dataTable.Rows;
 
@@ -311,14 +314,12 @@ namespace Server.API
             DataSet data_set = new DataSet();
             DataTable data_table = new DataTable();
 
-            ole_db_params.Select_command.Connection = ole_db_params.Connection;
-            ole_db_params.Select_command.CommandText = "select [column_name] from Information_schema.columns WHERE [TABLE_NAME] = ?";
-            ole_db_params.Select_command.Parameters.AddWithValue("@table_name", table_name ?? string.Empty);
-            ole_db_params.Data_adapter.SelectCommand = ole_db_params.Select_command;
+            // Jet has no Information_schema: the provider's columns rowset, in column order.
+            DataView columns = ole_db_params.Connection.GetOleDbSchemaTable(OleDbSchemaGuid.Columns, new object[] { null, null, table_name ?? string.Empty }).DefaultView;
+            columns.Sort = "ORDINAL_POSITION";
 
             ((System.ComponentModel.ISupportInitialize)(data_set)).BeginInit();
-            ole_db_params.Data_adapter.Fill(data_set);
-            data_table = data_set.Tables[0];
+            data_table = columns.ToTable(false, "COLUMN_NAME");
             ole_db_params.Select_command.Dispose();
             ole_db_params.Data_adapter.Dispose();
             data_set.Dispose();
@@ -360,14 +361,11 @@ namespace Server.API
             DataSet data_set = new DataSet();
             DataTable data_table = new DataTable();
 
-            ole_db_params.Select_command.Connection = ole_db_params.Connection;
-            ole_db_params.Select_command.CommandText = "SELECT DATA_TYPE FROM INFORMATION_SCHEMA.COLUMNS WHERE TABLE_NAME = " + table_name + " AND COLUMN_NAME = ?";
-            ole_db_params.Select_command.Parameters.AddWithValue("@column_name", column_id_name ?? string.Empty);
-            ole_db_params.Data_adapter.SelectCommand = ole_db_params.Select_command;
+            // The OLE DB type code of the column, from the provider's columns rowset.
+            DataView columns = ole_db_params.Connection.GetOleDbSchemaTable(OleDbSchemaGuid.Columns, new object[] { null, null, table_name ?? string.Empty, column_id_name ?? string.Empty }).DefaultView;
 
             ((System.ComponentModel.ISupportInitialize)(data_set)).BeginInit();
-            ole_db_params.Data_adapter.Fill(data_set);
-            data_table = data_set.Tables[0];
+            data_table = columns.ToTable(false, "DATA_TYPE");
 
             ole_db_params.Select_command.Dispose();
             ole_db_params.Data_adapter.Dispose();
@@ -388,16 +386,13 @@ namespace Server.API
             DataSet data_set = new DataSet();
             DataTable data_table = new DataTable();
 
-            ole_db_params.Select_command.Connection = ole_db_params.Connection;
-            ole_db_params.Select_command.CommandText = " select st.name ["+ table_name + "], sc.name [Column], sep.value [Description] FROM sys.tables st " +
-                "inner join sys.columns sc on st.object_id = sc.object_id left join sys.extended_properties sep on st.object_id = sep.major_id " +
-                "and sc.column_id = sep.minor_id and sep.name = 'MS_Description' WHERE st.name = ?";
-            ole_db_params.Select_command.Parameters.AddWithValue("@table_name", table_name ?? string.Empty);
-            ole_db_params.Data_adapter.SelectCommand = ole_db_params.Select_command;
+            // Jet has no sys views: the provider's columns rowset holds each column's description.
+            DataView columns = ole_db_params.Connection.GetOleDbSchemaTable(OleDbSchemaGuid.Columns, new object[] { null, null, table_name ?? string.Empty }).DefaultView;
+            columns.Sort = "ORDINAL_POSITION";
 
             ((System.ComponentModel.ISupportInitialize)(data_set)).BeginInit();
             data_table.Locale = System.Globalization.CultureInfo.InvariantCulture;
-            ole_db_params.Data_adapter.Fill(data_table);
+            data_table.Merge(columns.ToTable(false, "TABLE_NAME", "COLUMN_NAME", "DESCRIPTION"));
 
             DataRowCollection rows = data_table.Rows;
             string[] descriptions = new string[rows.Count];
@@ -509,14 +504,15 @@ namespace Server.API
 
                     data_table = new DataTable();
 
-                    ole_db_params.Select_command = new OleDbCommand("SELECT * FROM [" + table_name + "] ORDER BY 'last update date' asc", ole_db_params.Connection);
+                    // The latest row first; a table with no rows has only the outside change.
+                    ole_db_params.Select_command = new OleDbCommand("SELECT * FROM [" + table_name + "] ORDER BY [last update date] DESC", ole_db_params.Connection);
                     ole_db_params.Select_command.CommandType = CommandType.Text;
                     ole_db_params.Data_adapter = new OleDbDataAdapter(ole_db_params.Select_command);
-                    ole_db_params.Data_adapter.Fill(data_set);
+                    ole_db_params.Data_adapter.Fill(data_table);
 
-                    data_table = data_set.Tables[0];
-
-                    DateTime.TryParse(data_table.Rows[1]["last update date"].ToString(), out DateTime last_updated_date_time_inside_change);
+                    DateTime last_updated_date_time_inside_change = new DateTime();
+                    if (data_table.Rows.Count > 0)
+                        DateTime.TryParse(data_table.Rows[0]["last update date"].ToString(), out last_updated_date_time_inside_change);
 
                     last_updated_date_time = new DateTime[] { last_updated_date_time_outside_change, last_updated_date_time_inside_change }.Max();
 
@@ -531,8 +527,10 @@ namespace Server.API
 
                 return new DateTime();
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                Manager.Catch_exception(ex, "Get_last_updated_date_time");
+                Disconnect();
                 return new DateTime();
             }
         }
@@ -557,6 +555,9 @@ namespace Server.API
             }
             catch (Exception)
             {
+                // The caller must know that the backup stopped partway.
+                Disconnect();
+                throw;
             }
         }
 

@@ -161,7 +161,7 @@ namespace Server.API
             {
                 string parameter_name = "@value" + value_index;
                 if (item == string.Empty)
-                    sql_params.Update_command.Parameters.AddWithValue(parameter_name, "NULL");
+                    sql_params.Update_command.Parameters.AddWithValue(parameter_name, DBNull.Value);
                 else
                     sql_params.Update_command.Parameters.AddWithValue(parameter_name, item ?? string.Empty);
                 value_string += parameter_name + ",";
@@ -213,7 +213,7 @@ namespace Server.API
             Disconnect();
 
 
-            if (dt.Rows[0][column_requested] == DBNull.Value)
+            if (dt.Rows.Count == 0 || dt.Rows[0][column_requested] == DBNull.Value)
                 return "";
             else
                 return dt.Rows[0][column_requested].ToString();
@@ -313,7 +313,7 @@ namespace Server.API
 
 
                 string order_by_string = string.Empty;
-                if (sort_by_columns_name != null)
+                if (sort_by_columns_name != null && sort_by_columns_name.Count > 0)
                 {
                     order_by_string += " ORDER BY ";
                     foreach (string item in sort_by_columns_name)
@@ -436,7 +436,8 @@ namespace Server.API
             DataTable dt = new DataTable();
 
             sql_params.Select_command.Connection = sql_params.Connection;
-            sql_params.Select_command.CommandText = "SELECT DATA_TYPE FROM INFORMATION_SCHEMA.COLUMNS WHERE TABLE_NAME = " + table_name + " AND COLUMN_NAME = @column_name";
+            sql_params.Select_command.CommandText = "SELECT DATA_TYPE FROM INFORMATION_SCHEMA.COLUMNS WHERE TABLE_NAME = @table_name AND COLUMN_NAME = @column_name";
+            sql_params.Select_command.Parameters.AddWithValue("@table_name", table_name ?? string.Empty);
             sql_params.Select_command.Parameters.AddWithValue("@column_name", column_id_name ?? string.Empty);
             sql_params.Data_adapter.SelectCommand = sql_params.Select_command;
             ((System.ComponentModel.ISupportInitialize)(dataset)).BeginInit();
@@ -681,9 +682,11 @@ namespace Server.API
             sql_params.Data_adapter.Fill(dataset);
             dt = dataset.Tables[0];
 
-            DateTime last_user_date;
+            DateTime last_user_date = new DateTime();
 
-            DateTime.TryParse(dt.Rows[1]["last_user_update"].ToString(), out last_user_date);
+            // The usage rows follow the sys.objects row; a table not used since the server started has none.
+            if (dt.Rows.Count > 1)
+                DateTime.TryParse(dt.Rows[1]["last_user_update"].ToString(), out last_user_date);
 
             var max_date = new DateTime[2] { modify_date, last_user_date }.Max();
 

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Data.OleDb;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -52,6 +53,10 @@ namespace Server.Tests
 
             sql.Remove("Robots", "id", "1");
             Assert.Equal(new[] { "2" }, Column(sql.Get_table("Robots"), 0));
+
+            // An empty value is stored as a database null, read back as empty.
+            sql.Add_row("Robots", new[] { "serial", "model" }, new[] { "RS300", "" });
+            Assert.Equal("", sql.Get_value("Robots", "id", "3", "model"));
         }
 
         [Fact]
@@ -70,7 +75,7 @@ namespace Server.Tests
             Assert.Empty(sql.Get_all_databases_with_prefix("Other"));
             Assert.Equal(new[] { "Robots" }, sql.Get_all_tables_names());
             Assert.Equal(new[] { "id", "serial", "model" }, Column(sql.Get_all_column_names("Robots"), 0));
-            Assert.Equal("varchar", sql.Get_column_type("'Robots'", "serial"));
+            Assert.Equal("varchar", sql.Get_column_type("Robots", "serial"));
             Assert.Equal(new[] { "", "", "" }, sql.Get_columns_description("Robots"));
         }
 
@@ -92,6 +97,10 @@ namespace Server.Tests
             Thread.Sleep(20);
             sql.Add_row("Robots", new[] { "serial" }, new[] { "RS300" });
             Assert.True(sql.Get_last_updated_date_time("Robots") > before);
+
+            // A table with no rows written yet has no usage row: its creation time counts.
+            sql.Run_query("CREATE TABLE Notes (id INTEGER)");
+            Assert.InRange(sql.Get_last_updated_date_time("Notes"), DateTime.Now.AddMinutes(-1), DateTime.Now);
         }
 
         [Fact]
@@ -106,19 +115,27 @@ namespace Server.Tests
             Assert.Equal(new[] { "RS1", "RS3" }, Column(access.Get_table("Robots"), 1));
             Assert.Equal(new[] { "2" }, Column(access.Get_table_top_values("Robots", "1", "id"), 0));
             Assert.Equal(new[] { "Robots" }, access.Get_all_tables_names());
-            Assert.Equal("text", access.Get_column_type("'Robots'", "serial"));
+            Assert.Equal(((int)OleDbType.WChar).ToString(), access.Get_column_type("Robots", "serial"));
             Assert.Equal(4, access.Get_columns_description("Robots").Length);
 
             access.SQL_Server_create_column("Robots", "notes");
             Assert.Equal(new[] { "id", "serial", "model", "last update date", "notes" }, Column(access.Get_all_column_names("Robots"), 0));
             access.Run_query("DELETE FROM Robots WHERE id = 2");
             Assert.Equal(new[] { "1" }, Column(access.Send_query("SELECT COUNT(*) FROM Robots"), 0));
+        }
 
-            DateTime before = access.Get_last_updated_date_time("Robots");
+        [Fact]
+        public void Access_last_update_time_is_the_latest_of_the_table_change_and_its_rows()
+        {
+            DateTime created = access.Get_last_updated_date_time("Robots");
+            Assert.InRange(created, DateTime.Now.AddMinutes(-1), DateTime.Now);
+
             Thread.Sleep(20);
-            access.Remove("Robots", "id", "1");
-            access.Add_row("Robots", new[] { "id", "last update date" }, new[] { "3", "2020-01-01" });
-            Assert.True(access.Get_last_updated_date_time("[Robots]") > before);
+            access.Add_row("Robots", new[] { "id", "last update date" }, new[] { "1", "2020-01-01" });
+            Assert.True(access.Get_last_updated_date_time("[Robots]") > created);
+
+            access.Add_row("Robots", new[] { "id", "last update date" }, new[] { "2", "2099-01-01" });
+            Assert.Equal(new DateTime(2099, 1, 1), access.Get_last_updated_date_time("Robots"));
         }
 
         [Fact]
@@ -131,6 +148,11 @@ namespace Server.Tests
             access.Backup_sql_table_to_mdb_files(robots, "[Robots]", true);
 
             Assert.Equal(new[] { "RS200", "RS100" }, Column(access.Get_table("Robots"), 1));
+
+            // A row the mdb table can't take fails the backup.
+            robots.Columns.Add("notes");
+            robots.Rows[0]["notes"] = "new column";
+            Assert.ThrowsAny<Exception>(() => access.Backup_sql_table_to_mdb_files(robots, "Robots"));
             access.Delete_all_records("Robots");
             Assert.Empty(access.Get_table("Robots").Rows);
         }
