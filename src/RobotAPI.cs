@@ -503,6 +503,8 @@ namespace Server
                                     break;
                                 case "eeprom_string_get":
                                     Analyze_incoming_eeprom_string_get_message(incoming_packet); //different in robot types
+                                    // The string reply is the acknowledge of its request.
+                                    Acknowledge_recived_auto_reset_event.Set();
                                     break;
                                 case "miscellaneous":
                                     Analyze_incoming_miscellaneous_message(incoming_packet);
@@ -590,8 +592,9 @@ namespace Server
         }
         public virtual void Analyze_incoming_eeprom_param_get_message(byte[] incoming_packet, int message_id)
         {
-            // The value is stored under the index given by the last Robot_get_eeprom_param call. A
-            // reply to an older request therefore lands in the newest slot.
+            // The value is stored under the index given by the last Robot_get_eeprom_param or
+            // Robot_get_debug_misc_bitmap call. A reply to an older request therefore lands in the
+            // newest slot.
             Response_info[message_id].api_parameters[Requested_eeprom_param_index].parameter = GlobalFunctions.Convert_byte_array_to_slong_value(incoming_packet, GlobalVariables.ROBOT_EEPROM_PARAM_OFFSET);
             Requested_eeprom_param_value = (int)GlobalFunctions.Convert_byte_array_to_slong_value(incoming_packet, GlobalVariables.ROBOT_EEPROM_PARAM_OFFSET);
             // The value is also cached by id for the logs and Manager.
@@ -917,7 +920,7 @@ namespace Server
                     }
                     // Only a freshly created row is added. A merged row already belongs to the
                     // table.
-                    if (Debug_last_rows_recived[debug_info_type.Debug_string].Contains(debug_info_type.Debug_row_number))
+                    if (debug_data_row.RowState == System.Data.DataRowState.Detached)
                         debug_data_table.Rows.Add(debug_data_row);
                 }
             }
@@ -1156,7 +1159,7 @@ namespace Server
             byte[] string_id_byte = GlobalFunctions.Convert_short_value_to_byte_array((short)string_id);
             Requested_string_id = string_id;
             // The fixed first packet id 70 skips the random id, so this reply is not checked
-            // against Packet_id_1/2.
+            // against Packet_id_1/2: the reply itself signals the acknowledge.
             Robot_packet_send(Robot_prepare_packet_to_send(Manager.Get_robot_api_message_id("eeprom_string_get"), 70, string_id_byte[1],null, string_id, (byte)RobotAPI.EepromParameterBitmap.bitmap_type_fixed_id));
             if (wait_for_ack)
                 return Wait_for_acknowledge(max_waiting_time);
@@ -1238,6 +1241,8 @@ namespace Server
         }
         public virtual void Robot_get_debug_misc_bitmap(int parameter_id = 0)
         {
+            // The reply is stored under this index, as for Robot_get_eeprom_param.
+            Requested_eeprom_param_index = parameter_id;
             Robot_packet_send(Robot_prepare_packet_to_send(Manager.Get_robot_api_message_id("eeprom_param_get"), 0, 0, null, parameter_id, (byte)RobotAPI.EepromParameterBitmap.bitmap_type_fixed_id));
         }
         public virtual void Robot_set_debug_misc_bitmap(uint param_value, int parameter_id = 0)

@@ -6,7 +6,7 @@ namespace Server.Events
     {
         public bool Get_settings_init;
         public List<GlobalVariables.ResponseInfoType> Response_info;
-        public static List<GlobalVariables.APIEepromParameterType> Eeprom_param_values;
+        public List<GlobalVariables.APIEepromParameterType> Eeprom_param_values;
         public bool? All_params_returned;
         public bool All_params_requested;
         public EepromParametersResponseEvent(List<GlobalVariables.ResponseInfoType> response_info, List<GlobalVariables.APIEepromParameterType> eeprom_param_values, bool? all_params_returned, bool all_params_requested = false , bool get_settings_init = false)

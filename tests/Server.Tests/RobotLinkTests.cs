@@ -51,6 +51,7 @@ namespace Server.Tests
                 RcAPI rc = new RcAPI(GlobalVariables.ConnectionType.Serial_port);
                 Assert.Equal(GlobalVariables.RobotType.RC_robot, rc.Find_robot(line.Tool_end));
                 Assert.Equal(GlobalVariables.RobotType.RC_robot, Manager.Robot_info.Robot_type);
+                Assert.Equal(2, Manager.Response_info[15].api_parameters[0].parameter);
                 Assert.Equal(4, Manager.Robot_info.Robot_configuration);
                 Assert.Equal(GlobalVariables.RobotType.RC_robot, rc.Robot_get_configuration(true));
             }
@@ -85,6 +86,13 @@ namespace Server.Tests
                 Assert.Equal(1500, Manager.Response_info[6].api_parameters[60].parameter);
                 Assert.Equal(1500, Manager.Get_robot_eeprom_parameter_value_by_index(60));
 
+                // The debug bitmap reply lands under its own id, not the one asked for before.
+                rs.Eeprom_params_received.Reset();
+                rs.Robot_get_debug_misc_bitmap(61);
+                Assert.True(rs.Eeprom_params_received.WaitOne(2000));
+                Assert.Equal(-4, Manager.Response_info[6].api_parameters[61].parameter);
+                Assert.Equal(1500, Manager.Response_info[6].api_parameters[60].parameter);
+
                 Assert.True(rs.Robot_get_eeprom_params(25, 60, 62, false, true));
                 Assert.Equal(new long[] { 3, 1500, -4, 0 }, Manager.Response_info[25].api_parameters.Take(4).Select(p => p.parameter));
 
@@ -104,7 +112,7 @@ namespace Server.Tests
                 RsAPI rs = Found_rs(line);
                 for (int id = 0; id < 3; id++)
                 {
-                    rs.Robot_get_eeprom_string(id);
+                    Assert.True(rs.Robot_get_eeprom_string(id, true));
                     Assert.True(RobotLine.Until(() => rs.Received_string_id == id));
                 }
                 Assert.True(RobotLine.Until(() => Manager.Robot_info.Mainboard_serial_number == "M456"));
