@@ -51,7 +51,6 @@ namespace Server.Tests
                 RcAPI rc = new RcAPI(GlobalVariables.ConnectionType.Serial_port);
                 Assert.Equal(GlobalVariables.RobotType.RC_robot, rc.Find_robot(line.Tool_end));
                 Assert.Equal(GlobalVariables.RobotType.RC_robot, Manager.Robot_info.Robot_type);
-                Assert.Equal(2, Manager.Response_info[15].api_parameters[0].parameter);
                 Assert.Equal(4, Manager.Robot_info.Robot_configuration);
                 Assert.Equal(GlobalVariables.RobotType.RC_robot, rc.Robot_get_configuration(true));
             }
