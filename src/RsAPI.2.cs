@@ -52,9 +52,9 @@ namespace Server
             // Each of the ten slots has six entries, and each is reset to its own empty value.
             for (int i = 0; i < 10; i++)
             {
-                Update_eeprom(API_MSG_TYPE_RS_TELEMETRY_DRIVE_RIGHT_CURRENT + i, -1L);
-                Update_eeprom(API_MSG_TYPE_RS_TELEMETRY_BATTERY_VOLT + i, 65535L);
-                Update_eeprom(API_MSG_TYPE_RS_TELEMETRY_BATTERY_CELL_5_VOLT + i, 65535L);
+                Update_eeprom(22 + i, -1L);
+                Update_eeprom(77 + i, 65535L);
+                Update_eeprom(87 + i, 65535L);
                 Update_eeprom(227 + i, 255L);
                 Update_eeprom(237 + i, 255L);
                 Update_eeprom(247 + i, 255L);
@@ -65,11 +65,11 @@ namespace Server
         {
             for (int i = 0; i < 10; i++)
             {
-                // Ids 32+i, 131+i and 97+i match the ones the table reads, and each is set to the
-                // value the table shows as "Not Set".
+                // The ids match the ones the table reads, and each is set to the value the table
+                // shows as "Not Set".
                 Update_eeprom(32 + i, -1L);
-                Update_eeprom(API_MSG_TYPE_RS_TELEMETRY_MAINBOARD_TEMPERATURE + i, 65535L);
-                Update_eeprom(API_MSG_TYPE_RS_TELEMETRY_CHARGE_PWM + i, 65535L);
+                Update_eeprom(117 + i, 65535L);
+                Update_eeprom(107 + i, 65535L);
                 Update_eeprom(131 + i, 65535L);
                 Update_eeprom(97 + i, 65535L);
             }

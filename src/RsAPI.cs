@@ -6,47 +6,6 @@ namespace Server
 {
     public partial class RsAPI : RobotAPI 
     {
-        private const int API_MSG_TYPE_RS_TELEMETRY_ROBOT_BUTTONS = 13;
-        private const int API_MSG_TYPE_RS_TELEMETRY_SOFTWARE_VERSION = 14;
-        private const int API_MSG_TYPE_RS_TELEMETRY_SOFTWARE_VERSION_RELEASE_ID = 15;
-        private const int API_MSG_TYPE_RS_TELEMETRY_HARDWARE_VERSION_ID = 17;
-        private const int API_MSG_TYPE_RS_TELEMETRY_DRIVE_LEFT_PWM = 18;
-        private const int API_MSG_TYPE_RS_TELEMETRY_DRIVE_RIGHT_PWM = 19;
-        private const int API_MSG_TYPE_RS_TELEMETRY_DRIVE_LEFT_CURRENT = 20;
-        private const int API_MSG_TYPE_RS_TELEMETRY_DRIVE_RIGHT_CURRENT = 22;
-        private const int API_MSG_TYPE_RS_TELEMETRY_DRIVE_LEFT_SPEED = 24;
-        private const int API_MSG_TYPE_RS_TELEMETRY_DRIVE_RIGHT_SPEED = 25;
-        private const int API_MSG_TYPE_RS_TELEMETRY_DRIVE_OVERCURRENT = 26;
-        private const int API_MSG_TYPE_RS_TELEMETRY_MOW_LEFT_PWM = 27;
-        private const int API_MSG_TYPE_RS_TELEMETRY_MOW_RIGHT_PWM = 28;
-        private const int API_MSG_TYPE_RS_TELEMETRY_MOW_LEFT_SPEED = 29;
-        private const int API_MSG_TYPE_RS_TELEMETRY_MOW_RIGHT_SPEED = 31;
-        private const int API_MSG_TYPE_RS_TELEMETRY_MOW_LEFT_CURRENT = 33;
-        private const int API_MSG_TYPE_RS_TELEMETRY_MOW_RIGHT_CURRENT = 35;
-        private const int API_MSG_TYPE_RS_TELEMETRY_MOW_LEFT_TEMPERATURE = 37;
-        private const int API_MSG_TYPE_RS_TELEMETRY_MOW_RIGHT_TEMPERATURE = 38;
-        private const int API_MSG_TYPE_RS_TELEMETRY_MOW_OVERCURRENT = 39;
-        private const int API_MSG_TYPE_RS_TELEMETRY_ACCELEROMETER_X = 40;
-        private const int API_MSG_TYPE_RS_TELEMETRY_ACCELEROMETER_Y = 42;
-        private const int API_MSG_TYPE_RS_TELEMETRY_ACCELEROMETER_Z = 44;
-        private const int API_MSG_TYPE_RS_TELEMETRY_WIRE_STATE = 46;
-        private const int API_MSG_TYPE_RS_TELEMETRY_WIRE_LEFT_AMPLITUDE = 47;
-        private const int API_MSG_TYPE_RS_TELEMETRY_WIRE_RIGHT_AMPLITUDE = 48;
-        private const int API_MSG_TYPE_RS_TELEMETRY_WIRE_GAIN = 49;
-        private const int API_MSG_TYPE_RS_TELEMETRY_WIRE_LEFT_IN_OUT_COUNT = 51;
-        private const int API_MSG_TYPE_RS_TELEMETRY_DRIVE_ODO_ROBOT_HEADING_DIRECTION = 55;
-        private const int API_MSG_TYPE_RS_TELEMETRY_DRIVE_ODO_ACCUMULATE_DISTANCE = 57;
-        private const int API_MSG_TYPE_RS_TELEMETRY_DRIVE_ODO_LEFT_TICKS = 61;
-        private const int API_MSG_TYPE_RS_TELEMETRY_DRIVE_ODO_RIGHT_TICKS = 65;
-        private const int API_MSG_TYPE_RS_TELEMETRY_HUMIDITY_READING = 69;
-        private const int API_MSG_TYPE_RS_TELEMETRY_FRONT_WHEEL_ODO_TICKS = 70;
-        private const int API_MSG_TYPE_RS_TELEMETRY_HANDLE_STATE = 74;
-        private const int API_MSG_TYPE_RS_TELEMETRY_HANDLE_READING = 75;
-        private const int API_MSG_TYPE_RS_TELEMETRY_BATTERY_VOLT = 77;
-        private const int API_MSG_TYPE_RS_TELEMETRY_BATTERY_CELL_5_VOLT = 87;
-        private const int API_MSG_TYPE_RS_TELEMETRY_CHARGE_PWM = 107;
-        private const int API_MSG_TYPE_RS_TELEMETRY_MAINBOARD_TEMPERATURE = 117;
-
         #region INCOMING MESSAGE HANDLERS
         #region Bit Incoming Packet Handler
         /// <summary>
@@ -160,12 +119,12 @@ namespace Server
         /// </summary>
         public override void Analyze_incoming_eeprom_string_get_message(byte[] incoming_packet)
         {
-            // This call must run first, because it fills Response_info[9]. Reading the strings
-            // before it would pick up the values from the previous reply.
+            // This call must run first, because it fills the eeprom_string_get entry. Reading the
+            // strings before it would pick up the values from the previous reply.
             base.Analyze_incoming_eeprom_string_get_message(incoming_packet);
-            Manager.Robot_info.Robot_serial_number = Response_info[9].api_parameters[1].parameter_string;
-            Manager.Robot_info.Mainboard_serial_number = Response_info[9].api_parameters[2].parameter_string;
-            Manager.Robot_info.Mainboard_version_name = Response_info[9].api_parameters[0].parameter_string;
+            Manager.Robot_info.Robot_serial_number = Response_info[Manager.Get_robot_api_message_id("eeprom_string_get")].api_parameters[1].parameter_string;
+            Manager.Robot_info.Mainboard_serial_number = Response_info[Manager.Get_robot_api_message_id("eeprom_string_get")].api_parameters[2].parameter_string;
+            Manager.Robot_info.Mainboard_version_name = Response_info[Manager.Get_robot_api_message_id("eeprom_string_get")].api_parameters[0].parameter_string;
         }
         #endregion
 
@@ -182,47 +141,47 @@ namespace Server
 
             // Slot 0 records which subtype filled the other slots. Slots a subtype does not write
             // keep whatever an earlier reply left in them.
-            Response_info[API_MSG_TYPE_RS_TELEMETRY_DRIVE_RIGHT_CURRENT].api_parameters[0].parameter = (int)miscellaneous_type;
+            Response_info[Manager.Get_robot_api_message_id("miscellaneous")].api_parameters[0].parameter = (int)miscellaneous_type;
             switch (miscellaneous_type)
             {
                 case MiscellaneousType.ds_nearby:
-                    Response_info[API_MSG_TYPE_RS_TELEMETRY_DRIVE_RIGHT_CURRENT].api_parameters[1].parameter = incoming_packet[8];
+                    Response_info[Manager.Get_robot_api_message_id("miscellaneous")].api_parameters[1].parameter = incoming_packet[8];
                     break;
                 case MiscellaneousType.vb_on_off:
-                    Response_info[API_MSG_TYPE_RS_TELEMETRY_DRIVE_RIGHT_CURRENT].api_parameters[0].parameter = (int)miscellaneous_type;
+                    Response_info[Manager.Get_robot_api_message_id("miscellaneous")].api_parameters[0].parameter = (int)miscellaneous_type;
                     break;
                 case MiscellaneousType.eeprom_param_id_number:
-                    Response_info[API_MSG_TYPE_RS_TELEMETRY_DRIVE_RIGHT_CURRENT].api_parameters[1].parameter = GlobalFunctions.Convert_byte_array_to_ushort_value(incoming_packet, 8);
-                    Response_info[API_MSG_TYPE_RS_TELEMETRY_DRIVE_RIGHT_CURRENT].api_parameters[2].parameter = GlobalFunctions.Convert_byte_array_to_ushort_value(incoming_packet, 10);
+                    Response_info[Manager.Get_robot_api_message_id("miscellaneous")].api_parameters[1].parameter = GlobalFunctions.Convert_byte_array_to_ushort_value(incoming_packet, 8);
+                    Response_info[Manager.Get_robot_api_message_id("miscellaneous")].api_parameters[2].parameter = GlobalFunctions.Convert_byte_array_to_ushort_value(incoming_packet, 10);
                     break;
                 case MiscellaneousType.mainboard_current_consumption:
-                    Response_info[API_MSG_TYPE_RS_TELEMETRY_DRIVE_RIGHT_CURRENT].api_parameters[1].parameter = GlobalFunctions.Convert_byte_array_to_ushort_value(incoming_packet, 8);
+                    Response_info[Manager.Get_robot_api_message_id("miscellaneous")].api_parameters[1].parameter = GlobalFunctions.Convert_byte_array_to_ushort_value(incoming_packet, 8);
                     break;
                 case MiscellaneousType.battery_current_calibration:
                     // Sign-converted, so the stored value can be negative.
-                    Response_info[API_MSG_TYPE_RS_TELEMETRY_DRIVE_RIGHT_CURRENT].api_parameters[1].parameter = GlobalFunctions.Convert_ushort_to_short(GlobalFunctions.Convert_byte_array_to_ushort_value(incoming_packet, 8));
-                    Response_info[API_MSG_TYPE_RS_TELEMETRY_DRIVE_RIGHT_CURRENT].api_parameters[2].parameter = GlobalFunctions.Convert_ushort_to_short(GlobalFunctions.Convert_byte_array_to_ushort_value(incoming_packet, 10));
+                    Response_info[Manager.Get_robot_api_message_id("miscellaneous")].api_parameters[1].parameter = GlobalFunctions.Convert_ushort_to_short(GlobalFunctions.Convert_byte_array_to_ushort_value(incoming_packet, 8));
+                    Response_info[Manager.Get_robot_api_message_id("miscellaneous")].api_parameters[2].parameter = GlobalFunctions.Convert_ushort_to_short(GlobalFunctions.Convert_byte_array_to_ushort_value(incoming_packet, 10));
                     break;
                 case MiscellaneousType.mow_configuration:
-                    Response_info[API_MSG_TYPE_RS_TELEMETRY_DRIVE_RIGHT_CURRENT].api_parameters[1].parameter = incoming_packet[8];
-                    Response_info[API_MSG_TYPE_RS_TELEMETRY_DRIVE_RIGHT_CURRENT].api_parameters[2].parameter = GlobalFunctions.Convert_ushort_to_short(GlobalFunctions.Convert_byte_array_to_ushort_value(incoming_packet, 9));
-                    Response_info[API_MSG_TYPE_RS_TELEMETRY_DRIVE_RIGHT_CURRENT].api_parameters[3].parameter = incoming_packet[11];
+                    Response_info[Manager.Get_robot_api_message_id("miscellaneous")].api_parameters[1].parameter = incoming_packet[8];
+                    Response_info[Manager.Get_robot_api_message_id("miscellaneous")].api_parameters[2].parameter = GlobalFunctions.Convert_ushort_to_short(GlobalFunctions.Convert_byte_array_to_ushort_value(incoming_packet, 9));
+                    Response_info[Manager.Get_robot_api_message_id("miscellaneous")].api_parameters[3].parameter = incoming_packet[11];
                     break;
                 case MiscellaneousType.drive_configuration:
-                    Response_info[API_MSG_TYPE_RS_TELEMETRY_DRIVE_RIGHT_CURRENT].api_parameters[1].parameter = GlobalFunctions.Convert_ushort_to_short(GlobalFunctions.Convert_byte_array_to_ushort_value(incoming_packet, 8));
-                    Response_info[API_MSG_TYPE_RS_TELEMETRY_DRIVE_RIGHT_CURRENT].api_parameters[2].parameter = GlobalFunctions.Convert_ushort_to_short(GlobalFunctions.Convert_byte_array_to_ushort_value(incoming_packet, 10));
-                    Response_info[API_MSG_TYPE_RS_TELEMETRY_DRIVE_RIGHT_CURRENT].api_parameters[3].parameter = incoming_packet[12];
-                    Response_info[API_MSG_TYPE_RS_TELEMETRY_DRIVE_RIGHT_CURRENT].api_parameters[4].parameter = GlobalFunctions.Convert_ushort_to_short(GlobalFunctions.Convert_byte_array_to_ushort_value(incoming_packet, API_MSG_TYPE_RS_TELEMETRY_ROBOT_BUTTONS));
+                    Response_info[Manager.Get_robot_api_message_id("miscellaneous")].api_parameters[1].parameter = GlobalFunctions.Convert_ushort_to_short(GlobalFunctions.Convert_byte_array_to_ushort_value(incoming_packet, 8));
+                    Response_info[Manager.Get_robot_api_message_id("miscellaneous")].api_parameters[2].parameter = GlobalFunctions.Convert_ushort_to_short(GlobalFunctions.Convert_byte_array_to_ushort_value(incoming_packet, 10));
+                    Response_info[Manager.Get_robot_api_message_id("miscellaneous")].api_parameters[3].parameter = incoming_packet[12];
+                    Response_info[Manager.Get_robot_api_message_id("miscellaneous")].api_parameters[4].parameter = GlobalFunctions.Convert_ushort_to_short(GlobalFunctions.Convert_byte_array_to_ushort_value(incoming_packet, 13));
                     break;
                 case MiscellaneousType.bluetooth_mainboard_serial_number:
-                    Response_info[API_MSG_TYPE_RS_TELEMETRY_DRIVE_RIGHT_CURRENT].api_parameters[1].parameter = incoming_packet[8];
+                    Response_info[Manager.Get_robot_api_message_id("miscellaneous")].api_parameters[1].parameter = incoming_packet[8];
                     break;
                 case MiscellaneousType.bluetooth_device_name:
-                    Response_info[API_MSG_TYPE_RS_TELEMETRY_DRIVE_RIGHT_CURRENT].api_parameters[1].parameter = incoming_packet[8];
+                    Response_info[Manager.Get_robot_api_message_id("miscellaneous")].api_parameters[1].parameter = incoming_packet[8];
                     break;
                 case MiscellaneousType.bluetooth_test:
-                    Response_info[API_MSG_TYPE_RS_TELEMETRY_DRIVE_RIGHT_CURRENT].api_parameters[1].parameter = incoming_packet[8];
-                    Response_info[API_MSG_TYPE_RS_TELEMETRY_DRIVE_RIGHT_CURRENT].api_parameters[1].parameter_string = String.Empty;
+                    Response_info[Manager.Get_robot_api_message_id("miscellaneous")].api_parameters[1].parameter = incoming_packet[8];
+                    Response_info[Manager.Get_robot_api_message_id("miscellaneous")].api_parameters[1].parameter_string = String.Empty;
                     // Reads the 12 bytes at offsets 9 to 20. Each byte becomes one character of
                     // equal code. The string is cleared first, so += builds only this reply's
                     // text.
@@ -230,123 +189,123 @@ namespace Server
                     {
                         // Convert.ToChar maps each byte value directly to the character with that
                         // code. No text encoding is applied.
-                        Response_info[API_MSG_TYPE_RS_TELEMETRY_DRIVE_RIGHT_CURRENT].api_parameters[1].parameter_string += Convert.ToChar(incoming_packet[9 + index]).ToString();
+                        Response_info[Manager.Get_robot_api_message_id("miscellaneous")].api_parameters[1].parameter_string += Convert.ToChar(incoming_packet[9 + index]).ToString();
                     }
                     break;
                 case MiscellaneousType.bluetooth_final_test:
-                    Response_info[API_MSG_TYPE_RS_TELEMETRY_DRIVE_RIGHT_CURRENT].api_parameters[1].parameter = incoming_packet[8];
+                    Response_info[Manager.Get_robot_api_message_id("miscellaneous")].api_parameters[1].parameter = incoming_packet[8];
                     break;
                 case MiscellaneousType.battery_current:
-                    Response_info[API_MSG_TYPE_RS_TELEMETRY_DRIVE_RIGHT_CURRENT].api_parameters[2].parameter = GlobalFunctions.Convert_ushort_to_short(GlobalFunctions.Convert_byte_array_to_ushort_value(incoming_packet, 8));
-                    Response_info[API_MSG_TYPE_RS_TELEMETRY_DRIVE_RIGHT_CURRENT].api_parameters[1].parameter = GlobalFunctions.Convert_ushort_to_short(GlobalFunctions.Convert_byte_array_to_ushort_value(incoming_packet, 10));
-                    Response_info[API_MSG_TYPE_RS_TELEMETRY_DRIVE_RIGHT_CURRENT].api_parameters[4].parameter = GlobalFunctions.Convert_ushort_to_short(GlobalFunctions.Convert_byte_array_to_ushort_value(incoming_packet, 12));
-                    Response_info[API_MSG_TYPE_RS_TELEMETRY_DRIVE_RIGHT_CURRENT].api_parameters[3].parameter = GlobalFunctions.Convert_ushort_to_short(GlobalFunctions.Convert_byte_array_to_ushort_value(incoming_packet, API_MSG_TYPE_RS_TELEMETRY_SOFTWARE_VERSION));
+                    Response_info[Manager.Get_robot_api_message_id("miscellaneous")].api_parameters[2].parameter = GlobalFunctions.Convert_ushort_to_short(GlobalFunctions.Convert_byte_array_to_ushort_value(incoming_packet, 8));
+                    Response_info[Manager.Get_robot_api_message_id("miscellaneous")].api_parameters[1].parameter = GlobalFunctions.Convert_ushort_to_short(GlobalFunctions.Convert_byte_array_to_ushort_value(incoming_packet, 10));
+                    Response_info[Manager.Get_robot_api_message_id("miscellaneous")].api_parameters[4].parameter = GlobalFunctions.Convert_ushort_to_short(GlobalFunctions.Convert_byte_array_to_ushort_value(incoming_packet, 12));
+                    Response_info[Manager.Get_robot_api_message_id("miscellaneous")].api_parameters[3].parameter = GlobalFunctions.Convert_ushort_to_short(GlobalFunctions.Convert_byte_array_to_ushort_value(incoming_packet, 14));
                     break;
                 case MiscellaneousType.zones_information:
-                    Response_info[API_MSG_TYPE_RS_TELEMETRY_DRIVE_RIGHT_CURRENT].api_parameters[1].parameter = incoming_packet[8];
-                    Response_info[API_MSG_TYPE_RS_TELEMETRY_DRIVE_RIGHT_CURRENT].api_parameters[2].parameter = incoming_packet[9];
-                    Response_info[API_MSG_TYPE_RS_TELEMETRY_DRIVE_RIGHT_CURRENT].api_parameters[3].parameter = incoming_packet[10];
-                    Response_info[API_MSG_TYPE_RS_TELEMETRY_DRIVE_RIGHT_CURRENT].api_parameters[4].parameter = incoming_packet[11];
-                    Response_info[API_MSG_TYPE_RS_TELEMETRY_DRIVE_RIGHT_CURRENT].api_parameters[5].parameter = incoming_packet[12];
-                    Response_info[API_MSG_TYPE_RS_TELEMETRY_DRIVE_RIGHT_CURRENT].api_parameters[6].parameter = incoming_packet[API_MSG_TYPE_RS_TELEMETRY_ROBOT_BUTTONS];
-                    Response_info[API_MSG_TYPE_RS_TELEMETRY_DRIVE_RIGHT_CURRENT].api_parameters[7].parameter = incoming_packet[API_MSG_TYPE_RS_TELEMETRY_SOFTWARE_VERSION];
-                    Response_info[API_MSG_TYPE_RS_TELEMETRY_DRIVE_RIGHT_CURRENT].api_parameters[8].parameter = incoming_packet[API_MSG_TYPE_RS_TELEMETRY_SOFTWARE_VERSION_RELEASE_ID];
-                    Response_info[API_MSG_TYPE_RS_TELEMETRY_DRIVE_RIGHT_CURRENT].api_parameters[9].parameter = incoming_packet[16];
-                    Response_info[API_MSG_TYPE_RS_TELEMETRY_DRIVE_RIGHT_CURRENT].api_parameters[10].parameter = incoming_packet[API_MSG_TYPE_RS_TELEMETRY_HARDWARE_VERSION_ID];
-                    Response_info[API_MSG_TYPE_RS_TELEMETRY_DRIVE_RIGHT_CURRENT].api_parameters[11].parameter = incoming_packet[API_MSG_TYPE_RS_TELEMETRY_DRIVE_LEFT_PWM];
-                    Response_info[API_MSG_TYPE_RS_TELEMETRY_DRIVE_RIGHT_CURRENT].api_parameters[12].parameter = incoming_packet[API_MSG_TYPE_RS_TELEMETRY_DRIVE_RIGHT_PWM];
-                    Response_info[API_MSG_TYPE_RS_TELEMETRY_DRIVE_RIGHT_CURRENT].api_parameters[API_MSG_TYPE_RS_TELEMETRY_ROBOT_BUTTONS].parameter = incoming_packet[API_MSG_TYPE_RS_TELEMETRY_DRIVE_LEFT_CURRENT];
-                    Response_info[API_MSG_TYPE_RS_TELEMETRY_DRIVE_RIGHT_CURRENT].api_parameters[API_MSG_TYPE_RS_TELEMETRY_SOFTWARE_VERSION].parameter = incoming_packet[21];
-                    Response_info[API_MSG_TYPE_RS_TELEMETRY_DRIVE_RIGHT_CURRENT].api_parameters[API_MSG_TYPE_RS_TELEMETRY_SOFTWARE_VERSION_RELEASE_ID].parameter = incoming_packet[API_MSG_TYPE_RS_TELEMETRY_DRIVE_RIGHT_CURRENT];
+                    Response_info[Manager.Get_robot_api_message_id("miscellaneous")].api_parameters[1].parameter = incoming_packet[8];
+                    Response_info[Manager.Get_robot_api_message_id("miscellaneous")].api_parameters[2].parameter = incoming_packet[9];
+                    Response_info[Manager.Get_robot_api_message_id("miscellaneous")].api_parameters[3].parameter = incoming_packet[10];
+                    Response_info[Manager.Get_robot_api_message_id("miscellaneous")].api_parameters[4].parameter = incoming_packet[11];
+                    Response_info[Manager.Get_robot_api_message_id("miscellaneous")].api_parameters[5].parameter = incoming_packet[12];
+                    Response_info[Manager.Get_robot_api_message_id("miscellaneous")].api_parameters[6].parameter = incoming_packet[13];
+                    Response_info[Manager.Get_robot_api_message_id("miscellaneous")].api_parameters[7].parameter = incoming_packet[14];
+                    Response_info[Manager.Get_robot_api_message_id("miscellaneous")].api_parameters[8].parameter = incoming_packet[15];
+                    Response_info[Manager.Get_robot_api_message_id("miscellaneous")].api_parameters[9].parameter = incoming_packet[16];
+                    Response_info[Manager.Get_robot_api_message_id("miscellaneous")].api_parameters[10].parameter = incoming_packet[17];
+                    Response_info[Manager.Get_robot_api_message_id("miscellaneous")].api_parameters[11].parameter = incoming_packet[18];
+                    Response_info[Manager.Get_robot_api_message_id("miscellaneous")].api_parameters[12].parameter = incoming_packet[19];
+                    Response_info[Manager.Get_robot_api_message_id("miscellaneous")].api_parameters[13].parameter = incoming_packet[20];
+                    Response_info[Manager.Get_robot_api_message_id("miscellaneous")].api_parameters[14].parameter = incoming_packet[21];
+                    Response_info[Manager.Get_robot_api_message_id("miscellaneous")].api_parameters[15].parameter = incoming_packet[22];
                     // These fields are read as wide values and then cast to int to fit the
                     // parameter slot.
-                    Response_info[API_MSG_TYPE_RS_TELEMETRY_DRIVE_RIGHT_CURRENT].api_parameters[16].parameter = (int)GlobalFunctions.Convert_byte_array_to_ulong_value(incoming_packet, 23);
-                    Response_info[API_MSG_TYPE_RS_TELEMETRY_DRIVE_RIGHT_CURRENT].api_parameters[API_MSG_TYPE_RS_TELEMETRY_HARDWARE_VERSION_ID].parameter = (int)GlobalFunctions.Convert_byte_array_to_ulong_value(incoming_packet, API_MSG_TYPE_RS_TELEMETRY_MOW_RIGHT_SPEED);
-                    Response_info[API_MSG_TYPE_RS_TELEMETRY_DRIVE_RIGHT_CURRENT].api_parameters[API_MSG_TYPE_RS_TELEMETRY_DRIVE_RIGHT_PWM].parameter = (int)GlobalFunctions.Convert_byte_array_to_ulong_value(incoming_packet, API_MSG_TYPE_RS_TELEMETRY_WIRE_LEFT_AMPLITUDE);
-                    Response_info[API_MSG_TYPE_RS_TELEMETRY_DRIVE_RIGHT_CURRENT].api_parameters[API_MSG_TYPE_RS_TELEMETRY_DRIVE_LEFT_PWM].parameter = (int)GlobalFunctions.Convert_byte_array_to_ulong_value(incoming_packet, API_MSG_TYPE_RS_TELEMETRY_MOW_OVERCURRENT);
-                    Response_info[API_MSG_TYPE_RS_TELEMETRY_DRIVE_RIGHT_CURRENT].api_parameters[API_MSG_TYPE_RS_TELEMETRY_DRIVE_LEFT_CURRENT].parameter = (int)GlobalFunctions.Convert_byte_array_to_ulong_value(incoming_packet, API_MSG_TYPE_RS_TELEMETRY_MOW_LEFT_PWM);
-                    Response_info[API_MSG_TYPE_RS_TELEMETRY_DRIVE_RIGHT_CURRENT].api_parameters[21].parameter = (int)GlobalFunctions.Convert_byte_array_to_ulong_value(incoming_packet, API_MSG_TYPE_RS_TELEMETRY_MOW_RIGHT_CURRENT);
-                    Response_info[API_MSG_TYPE_RS_TELEMETRY_DRIVE_RIGHT_CURRENT].api_parameters[API_MSG_TYPE_RS_TELEMETRY_DRIVE_RIGHT_CURRENT].parameter = (int)GlobalFunctions.Convert_byte_array_to_ulong_value(incoming_packet, 43);
-                    Response_info[API_MSG_TYPE_RS_TELEMETRY_DRIVE_RIGHT_CURRENT].api_parameters[23].parameter = (int)GlobalFunctions.Convert_byte_array_to_ulong_value(incoming_packet, API_MSG_TYPE_RS_TELEMETRY_WIRE_LEFT_IN_OUT_COUNT);
-                    Response_info[API_MSG_TYPE_RS_TELEMETRY_DRIVE_RIGHT_CURRENT].api_parameters[API_MSG_TYPE_RS_TELEMETRY_DRIVE_LEFT_SPEED].parameter = incoming_packet[API_MSG_TYPE_RS_TELEMETRY_DRIVE_ODO_ROBOT_HEADING_DIRECTION];
-                    Response_info[API_MSG_TYPE_RS_TELEMETRY_DRIVE_RIGHT_CURRENT].api_parameters[API_MSG_TYPE_RS_TELEMETRY_DRIVE_RIGHT_SPEED].parameter = incoming_packet[56];
-                    Response_info[API_MSG_TYPE_RS_TELEMETRY_DRIVE_RIGHT_CURRENT].api_parameters[API_MSG_TYPE_RS_TELEMETRY_DRIVE_OVERCURRENT].parameter = incoming_packet[API_MSG_TYPE_RS_TELEMETRY_DRIVE_ODO_ACCUMULATE_DISTANCE];
-                    Response_info[API_MSG_TYPE_RS_TELEMETRY_DRIVE_RIGHT_CURRENT].api_parameters[API_MSG_TYPE_RS_TELEMETRY_MOW_LEFT_PWM].parameter = incoming_packet[58];
-                    Response_info[API_MSG_TYPE_RS_TELEMETRY_DRIVE_RIGHT_CURRENT].api_parameters[API_MSG_TYPE_RS_TELEMETRY_MOW_RIGHT_PWM].parameter = incoming_packet[59];
-                    Response_info[API_MSG_TYPE_RS_TELEMETRY_DRIVE_RIGHT_CURRENT].api_parameters[API_MSG_TYPE_RS_TELEMETRY_MOW_LEFT_SPEED].parameter = incoming_packet[60];
-                    Response_info[API_MSG_TYPE_RS_TELEMETRY_DRIVE_RIGHT_CURRENT].api_parameters[30].parameter = incoming_packet[API_MSG_TYPE_RS_TELEMETRY_DRIVE_ODO_LEFT_TICKS];
-                    Response_info[API_MSG_TYPE_RS_TELEMETRY_DRIVE_RIGHT_CURRENT].api_parameters[API_MSG_TYPE_RS_TELEMETRY_MOW_RIGHT_SPEED].parameter = incoming_packet[62];
-                    Response_info[API_MSG_TYPE_RS_TELEMETRY_DRIVE_RIGHT_CURRENT].api_parameters[32].parameter = incoming_packet[63];
-                    Response_info[API_MSG_TYPE_RS_TELEMETRY_DRIVE_RIGHT_CURRENT].api_parameters[API_MSG_TYPE_RS_TELEMETRY_MOW_LEFT_CURRENT].parameter = incoming_packet[64];
-                    Response_info[API_MSG_TYPE_RS_TELEMETRY_DRIVE_RIGHT_CURRENT].api_parameters[34].parameter = incoming_packet[API_MSG_TYPE_RS_TELEMETRY_DRIVE_ODO_RIGHT_TICKS];
-                    Response_info[API_MSG_TYPE_RS_TELEMETRY_DRIVE_RIGHT_CURRENT].api_parameters[API_MSG_TYPE_RS_TELEMETRY_MOW_RIGHT_CURRENT].parameter = incoming_packet[66];
-                    Response_info[API_MSG_TYPE_RS_TELEMETRY_DRIVE_RIGHT_CURRENT].api_parameters[36].parameter = incoming_packet[67];
-                    Response_info[API_MSG_TYPE_RS_TELEMETRY_DRIVE_RIGHT_CURRENT].api_parameters[API_MSG_TYPE_RS_TELEMETRY_MOW_LEFT_TEMPERATURE].parameter = incoming_packet[68];
-                    Response_info[API_MSG_TYPE_RS_TELEMETRY_DRIVE_RIGHT_CURRENT].api_parameters[API_MSG_TYPE_RS_TELEMETRY_MOW_RIGHT_TEMPERATURE].parameter = incoming_packet[API_MSG_TYPE_RS_TELEMETRY_HUMIDITY_READING];
+                    Response_info[Manager.Get_robot_api_message_id("miscellaneous")].api_parameters[16].parameter = (int)GlobalFunctions.Convert_byte_array_to_ulong_value(incoming_packet, 23);
+                    Response_info[Manager.Get_robot_api_message_id("miscellaneous")].api_parameters[17].parameter = (int)GlobalFunctions.Convert_byte_array_to_ulong_value(incoming_packet, 31);
+                    Response_info[Manager.Get_robot_api_message_id("miscellaneous")].api_parameters[19].parameter = (int)GlobalFunctions.Convert_byte_array_to_ulong_value(incoming_packet, 47);
+                    Response_info[Manager.Get_robot_api_message_id("miscellaneous")].api_parameters[18].parameter = (int)GlobalFunctions.Convert_byte_array_to_ulong_value(incoming_packet, 39);
+                    Response_info[Manager.Get_robot_api_message_id("miscellaneous")].api_parameters[20].parameter = (int)GlobalFunctions.Convert_byte_array_to_ulong_value(incoming_packet, 27);
+                    Response_info[Manager.Get_robot_api_message_id("miscellaneous")].api_parameters[21].parameter = (int)GlobalFunctions.Convert_byte_array_to_ulong_value(incoming_packet, 35);
+                    Response_info[Manager.Get_robot_api_message_id("miscellaneous")].api_parameters[22].parameter = (int)GlobalFunctions.Convert_byte_array_to_ulong_value(incoming_packet, 43);
+                    Response_info[Manager.Get_robot_api_message_id("miscellaneous")].api_parameters[23].parameter = (int)GlobalFunctions.Convert_byte_array_to_ulong_value(incoming_packet, 51);
+                    Response_info[Manager.Get_robot_api_message_id("miscellaneous")].api_parameters[24].parameter = incoming_packet[55];
+                    Response_info[Manager.Get_robot_api_message_id("miscellaneous")].api_parameters[25].parameter = incoming_packet[56];
+                    Response_info[Manager.Get_robot_api_message_id("miscellaneous")].api_parameters[26].parameter = incoming_packet[57];
+                    Response_info[Manager.Get_robot_api_message_id("miscellaneous")].api_parameters[27].parameter = incoming_packet[58];
+                    Response_info[Manager.Get_robot_api_message_id("miscellaneous")].api_parameters[28].parameter = incoming_packet[59];
+                    Response_info[Manager.Get_robot_api_message_id("miscellaneous")].api_parameters[29].parameter = incoming_packet[60];
+                    Response_info[Manager.Get_robot_api_message_id("miscellaneous")].api_parameters[30].parameter = incoming_packet[61];
+                    Response_info[Manager.Get_robot_api_message_id("miscellaneous")].api_parameters[31].parameter = incoming_packet[62];
+                    Response_info[Manager.Get_robot_api_message_id("miscellaneous")].api_parameters[32].parameter = incoming_packet[63];
+                    Response_info[Manager.Get_robot_api_message_id("miscellaneous")].api_parameters[33].parameter = incoming_packet[64];
+                    Response_info[Manager.Get_robot_api_message_id("miscellaneous")].api_parameters[34].parameter = incoming_packet[65];
+                    Response_info[Manager.Get_robot_api_message_id("miscellaneous")].api_parameters[35].parameter = incoming_packet[66];
+                    Response_info[Manager.Get_robot_api_message_id("miscellaneous")].api_parameters[36].parameter = incoming_packet[67];
+                    Response_info[Manager.Get_robot_api_message_id("miscellaneous")].api_parameters[37].parameter = incoming_packet[68];
+                    Response_info[Manager.Get_robot_api_message_id("miscellaneous")].api_parameters[38].parameter = incoming_packet[69];
                     // This byte holds separate flags in bits 0 to 6. Each one is stored as 0 or 1
                     // in its own slot. Bit 7 is not stored.
-                    Response_info[API_MSG_TYPE_RS_TELEMETRY_DRIVE_RIGHT_CURRENT].api_parameters[API_MSG_TYPE_RS_TELEMETRY_MOW_OVERCURRENT].parameter = incoming_packet[API_MSG_TYPE_RS_TELEMETRY_FRONT_WHEEL_ODO_TICKS] & 0x01;
-                    Response_info[API_MSG_TYPE_RS_TELEMETRY_DRIVE_RIGHT_CURRENT].api_parameters[API_MSG_TYPE_RS_TELEMETRY_ACCELEROMETER_X].parameter = (incoming_packet[API_MSG_TYPE_RS_TELEMETRY_FRONT_WHEEL_ODO_TICKS] >> 1) & 0x01;
-                    Response_info[API_MSG_TYPE_RS_TELEMETRY_DRIVE_RIGHT_CURRENT].api_parameters[41].parameter = (incoming_packet[API_MSG_TYPE_RS_TELEMETRY_FRONT_WHEEL_ODO_TICKS] >> 2) & 0x01;
-                    Response_info[API_MSG_TYPE_RS_TELEMETRY_DRIVE_RIGHT_CURRENT].api_parameters[API_MSG_TYPE_RS_TELEMETRY_ACCELEROMETER_Y].parameter = (incoming_packet[API_MSG_TYPE_RS_TELEMETRY_FRONT_WHEEL_ODO_TICKS] >> 3) & 0x01;
-                    Response_info[API_MSG_TYPE_RS_TELEMETRY_DRIVE_RIGHT_CURRENT].api_parameters[43].parameter = (incoming_packet[API_MSG_TYPE_RS_TELEMETRY_FRONT_WHEEL_ODO_TICKS] >> 4) & 0x01;
-                    Response_info[API_MSG_TYPE_RS_TELEMETRY_DRIVE_RIGHT_CURRENT].api_parameters[API_MSG_TYPE_RS_TELEMETRY_ACCELEROMETER_Z].parameter = (incoming_packet[API_MSG_TYPE_RS_TELEMETRY_FRONT_WHEEL_ODO_TICKS] >> 5) & 0x01;
-                    Response_info[API_MSG_TYPE_RS_TELEMETRY_DRIVE_RIGHT_CURRENT].api_parameters[45].parameter = (incoming_packet[API_MSG_TYPE_RS_TELEMETRY_FRONT_WHEEL_ODO_TICKS] >> 6) & 0x01;
+                    Response_info[Manager.Get_robot_api_message_id("miscellaneous")].api_parameters[39].parameter = incoming_packet[70] & 0x01;
+                    Response_info[Manager.Get_robot_api_message_id("miscellaneous")].api_parameters[40].parameter = (incoming_packet[70] >> 1) & 0x01;
+                    Response_info[Manager.Get_robot_api_message_id("miscellaneous")].api_parameters[41].parameter = (incoming_packet[70] >> 2) & 0x01;
+                    Response_info[Manager.Get_robot_api_message_id("miscellaneous")].api_parameters[42].parameter = (incoming_packet[70] >> 3) & 0x01;
+                    Response_info[Manager.Get_robot_api_message_id("miscellaneous")].api_parameters[43].parameter = (incoming_packet[70] >> 4) & 0x01;
+                    Response_info[Manager.Get_robot_api_message_id("miscellaneous")].api_parameters[44].parameter = (incoming_packet[70] >> 5) & 0x01;
+                    Response_info[Manager.Get_robot_api_message_id("miscellaneous")].api_parameters[45].parameter = (incoming_packet[70] >> 6) & 0x01;
                     // This is the only two-byte field in this group. The bytes around it are
                     // stored one per slot.
-                    Response_info[API_MSG_TYPE_RS_TELEMETRY_DRIVE_RIGHT_CURRENT].api_parameters[API_MSG_TYPE_RS_TELEMETRY_WIRE_STATE].parameter = GlobalFunctions.Convert_byte_array_to_ushort_value(incoming_packet, 71);
-                    Response_info[API_MSG_TYPE_RS_TELEMETRY_DRIVE_RIGHT_CURRENT].api_parameters[API_MSG_TYPE_RS_TELEMETRY_WIRE_LEFT_AMPLITUDE].parameter = incoming_packet[73];
-                    Response_info[API_MSG_TYPE_RS_TELEMETRY_DRIVE_RIGHT_CURRENT].api_parameters[API_MSG_TYPE_RS_TELEMETRY_WIRE_RIGHT_AMPLITUDE].parameter = incoming_packet[API_MSG_TYPE_RS_TELEMETRY_HANDLE_STATE];
-                    Response_info[API_MSG_TYPE_RS_TELEMETRY_DRIVE_RIGHT_CURRENT].api_parameters[API_MSG_TYPE_RS_TELEMETRY_WIRE_GAIN].parameter = incoming_packet[API_MSG_TYPE_RS_TELEMETRY_HANDLE_READING];
+                    Response_info[Manager.Get_robot_api_message_id("miscellaneous")].api_parameters[46].parameter = GlobalFunctions.Convert_byte_array_to_ushort_value(incoming_packet, 71);
+                    Response_info[Manager.Get_robot_api_message_id("miscellaneous")].api_parameters[47].parameter = incoming_packet[73];
+                    Response_info[Manager.Get_robot_api_message_id("miscellaneous")].api_parameters[48].parameter = incoming_packet[74];
+                    Response_info[Manager.Get_robot_api_message_id("miscellaneous")].api_parameters[49].parameter = incoming_packet[75];
                     break;
                 case MiscellaneousType.bluetooth_robot_mac_address:
-                    Response_info[API_MSG_TYPE_RS_TELEMETRY_DRIVE_RIGHT_CURRENT].api_parameters[0].parameter_string = String.Empty;
+                    Response_info[Manager.Get_robot_api_message_id("miscellaneous")].api_parameters[0].parameter_string = String.Empty;
                     // The same 12-byte conversion, here taken from offsets 8 to 19 and stored as
                     // the string of slot 0. The numeric subtype value in slot 0 is left unchanged.
                     for (int index = 0; index <= 11; index++)
                     {
-                        Response_info[API_MSG_TYPE_RS_TELEMETRY_DRIVE_RIGHT_CURRENT].api_parameters[0].parameter_string += Convert.ToChar(incoming_packet[8 + index]).ToString();
+                        Response_info[Manager.Get_robot_api_message_id("miscellaneous")].api_parameters[0].parameter_string += Convert.ToChar(incoming_packet[8 + index]).ToString();
                     }
                     break;
                 case MiscellaneousType.robot_state:
                     // Byte 8 is a packed field. Bits 0 and 1 form a 2-bit value, and bits 2 to 7
                     // are single flags in slots 2 to 7. Example: byte 8 = 0xB6 gives slot 1 = 2,
                     // and slots 2 to 7 = 1, 0, 1, 1, 0, 1.
-                    Response_info[API_MSG_TYPE_RS_TELEMETRY_DRIVE_RIGHT_CURRENT].api_parameters[1].parameter = incoming_packet[8] & 0x03;
-                    Response_info[API_MSG_TYPE_RS_TELEMETRY_DRIVE_RIGHT_CURRENT].api_parameters[2].parameter = (incoming_packet[8] >> 2) & 0x01;
-                    Response_info[API_MSG_TYPE_RS_TELEMETRY_DRIVE_RIGHT_CURRENT].api_parameters[3].parameter = (incoming_packet[8] >> 3) & 0x01;
-                    Response_info[API_MSG_TYPE_RS_TELEMETRY_DRIVE_RIGHT_CURRENT].api_parameters[4].parameter = (incoming_packet[8] >> 4) & 0x01;
-                    Response_info[API_MSG_TYPE_RS_TELEMETRY_DRIVE_RIGHT_CURRENT].api_parameters[5].parameter = (incoming_packet[8] >> 5) & 0x01;
-                    Response_info[API_MSG_TYPE_RS_TELEMETRY_DRIVE_RIGHT_CURRENT].api_parameters[6].parameter = (incoming_packet[8] >> 6) & 0x01;
-                    Response_info[API_MSG_TYPE_RS_TELEMETRY_DRIVE_RIGHT_CURRENT].api_parameters[7].parameter = (incoming_packet[8] >> 7) & 0x01;
+                    Response_info[Manager.Get_robot_api_message_id("miscellaneous")].api_parameters[1].parameter = incoming_packet[8] & 0x03;
+                    Response_info[Manager.Get_robot_api_message_id("miscellaneous")].api_parameters[2].parameter = (incoming_packet[8] >> 2) & 0x01;
+                    Response_info[Manager.Get_robot_api_message_id("miscellaneous")].api_parameters[3].parameter = (incoming_packet[8] >> 3) & 0x01;
+                    Response_info[Manager.Get_robot_api_message_id("miscellaneous")].api_parameters[4].parameter = (incoming_packet[8] >> 4) & 0x01;
+                    Response_info[Manager.Get_robot_api_message_id("miscellaneous")].api_parameters[5].parameter = (incoming_packet[8] >> 5) & 0x01;
+                    Response_info[Manager.Get_robot_api_message_id("miscellaneous")].api_parameters[6].parameter = (incoming_packet[8] >> 6) & 0x01;
+                    Response_info[Manager.Get_robot_api_message_id("miscellaneous")].api_parameters[7].parameter = (incoming_packet[8] >> 7) & 0x01;
                     // Byte 9 packs a 3-bit value in bits 0 to 2 and a 2-bit value in bits 3 and 4.
                     // Bits 5 to 7 are not stored.
-                    Response_info[API_MSG_TYPE_RS_TELEMETRY_DRIVE_RIGHT_CURRENT].api_parameters[9].parameter = incoming_packet[9] & 0x07;
-                    Response_info[API_MSG_TYPE_RS_TELEMETRY_DRIVE_RIGHT_CURRENT].api_parameters[10].parameter = (incoming_packet[9] >> 3) & 0x03;
+                    Response_info[Manager.Get_robot_api_message_id("miscellaneous")].api_parameters[9].parameter = incoming_packet[9] & 0x07;
+                    Response_info[Manager.Get_robot_api_message_id("miscellaneous")].api_parameters[10].parameter = (incoming_packet[9] >> 3) & 0x03;
                     // Byte 10 is stored whole in slot 11, and its top bit is also stored
                     // separately in slot 8.
-                    Response_info[API_MSG_TYPE_RS_TELEMETRY_DRIVE_RIGHT_CURRENT].api_parameters[11].parameter = incoming_packet[10];
-                    Response_info[API_MSG_TYPE_RS_TELEMETRY_DRIVE_RIGHT_CURRENT].api_parameters[8].parameter = (incoming_packet[10] >> 7) & 0x01;
-                    Response_info[API_MSG_TYPE_RS_TELEMETRY_DRIVE_RIGHT_CURRENT].api_parameters[12].parameter = GlobalFunctions.Convert_byte_array_to_ushort_value(incoming_packet, 11);
-                    Response_info[API_MSG_TYPE_RS_TELEMETRY_DRIVE_RIGHT_CURRENT].api_parameters[API_MSG_TYPE_RS_TELEMETRY_ROBOT_BUTTONS].parameter = GlobalFunctions.Convert_byte_array_to_ushort_value(incoming_packet, API_MSG_TYPE_RS_TELEMETRY_ROBOT_BUTTONS);
+                    Response_info[Manager.Get_robot_api_message_id("miscellaneous")].api_parameters[11].parameter = incoming_packet[10];
+                    Response_info[Manager.Get_robot_api_message_id("miscellaneous")].api_parameters[8].parameter = (incoming_packet[10] >> 7) & 0x01;
+                    Response_info[Manager.Get_robot_api_message_id("miscellaneous")].api_parameters[12].parameter = GlobalFunctions.Convert_byte_array_to_ushort_value(incoming_packet, 11);
+                    Response_info[Manager.Get_robot_api_message_id("miscellaneous")].api_parameters[13].parameter = GlobalFunctions.Convert_byte_array_to_ushort_value(incoming_packet, 13);
                     break;
                 case MiscellaneousType.eeprom_params_check_default:
-                    Response_info[API_MSG_TYPE_RS_TELEMETRY_DRIVE_RIGHT_CURRENT].api_parameters[1].parameter = GlobalFunctions.Convert_byte_array_to_ushort_value(incoming_packet, 8);
+                    Response_info[Manager.Get_robot_api_message_id("miscellaneous")].api_parameters[1].parameter = GlobalFunctions.Convert_byte_array_to_ushort_value(incoming_packet, 8);
                     break;
                 case MiscellaneousType.rom_memory_partition_crc:
-                    Response_info[API_MSG_TYPE_RS_TELEMETRY_DRIVE_RIGHT_CURRENT].api_parameters[1].parameter = GlobalFunctions.Convert_byte_array_to_ushort_value(incoming_packet, 8);
-                    Response_info[API_MSG_TYPE_RS_TELEMETRY_DRIVE_RIGHT_CURRENT].api_parameters[2].parameter = GlobalFunctions.Convert_byte_array_to_ushort_value(incoming_packet, 10);
+                    Response_info[Manager.Get_robot_api_message_id("miscellaneous")].api_parameters[1].parameter = GlobalFunctions.Convert_byte_array_to_ushort_value(incoming_packet, 8);
+                    Response_info[Manager.Get_robot_api_message_id("miscellaneous")].api_parameters[2].parameter = GlobalFunctions.Convert_byte_array_to_ushort_value(incoming_packet, 10);
                     break;
                 case MiscellaneousType.menu_place_id_get:
-                    Response_info[API_MSG_TYPE_RS_TELEMETRY_DRIVE_RIGHT_CURRENT].api_parameters[1].parameter = GlobalFunctions.Convert_byte_array_to_ushort_value(incoming_packet, 8);
+                    Response_info[Manager.Get_robot_api_message_id("miscellaneous")].api_parameters[1].parameter = GlobalFunctions.Convert_byte_array_to_ushort_value(incoming_packet, 8);
                     break;
                 case MiscellaneousType.inactive_time_set:
-                    Response_info[API_MSG_TYPE_RS_TELEMETRY_DRIVE_RIGHT_CURRENT].api_parameters[1].parameter = incoming_packet[8];
+                    Response_info[Manager.Get_robot_api_message_id("miscellaneous")].api_parameters[1].parameter = incoming_packet[8];
                     break;
                 case MiscellaneousType.coprocessor_get_wire_history_frequencies_table:
                     // Byte 1 gives the reply length. Only a long enough reply is decoded.
                     // Otherwise the table slots keep their earlier values.
-                    if (incoming_packet[1] > API_MSG_TYPE_RS_TELEMETRY_ACCELEROMETER_X)
+                    if (incoming_packet[1] > 40)
                     {
                         // The loop steps two bytes at a time, reading one word from offset 8 +
                         // index into slot index / 2 + 1. Example: a length byte of 13 gives loops
@@ -358,25 +317,25 @@ namespace Server
                         for (int index = 0;
                              index <= loops
                              && 8 + index + 1 < incoming_packet.Length
-                             && (index / 2) + 1 < Response_info[API_MSG_TYPE_RS_TELEMETRY_DRIVE_RIGHT_CURRENT].api_parameters.Length;
+                             && (index / 2) + 1 < Response_info[Manager.Get_robot_api_message_id("miscellaneous")].api_parameters.Length;
                              index += 2)
                         {
-                            Response_info[API_MSG_TYPE_RS_TELEMETRY_DRIVE_RIGHT_CURRENT].api_parameters[(index / 2) + 1].parameter = GlobalFunctions.Convert_ushort_to_short(GlobalFunctions.Convert_byte_array_to_ushort_value(incoming_packet, 8 + index));
+                            Response_info[Manager.Get_robot_api_message_id("miscellaneous")].api_parameters[(index / 2) + 1].parameter = GlobalFunctions.Convert_ushort_to_short(GlobalFunctions.Convert_byte_array_to_ushort_value(incoming_packet, 8 + index));
                         }
                     }
                     break;
                 case MiscellaneousType.coprocessor_get_settings:
-                    Response_info[API_MSG_TYPE_RS_TELEMETRY_DRIVE_RIGHT_CURRENT].api_parameters[1].parameter = incoming_packet[8];
-                    Response_info[API_MSG_TYPE_RS_TELEMETRY_DRIVE_RIGHT_CURRENT].api_parameters[2].parameter = GlobalFunctions.Convert_byte_array_to_ushort_value(incoming_packet, 9);
-                    Response_info[API_MSG_TYPE_RS_TELEMETRY_DRIVE_RIGHT_CURRENT].api_parameters[3].parameter = GlobalFunctions.Convert_byte_array_to_ushort_value(incoming_packet, 11);
-                    Response_info[API_MSG_TYPE_RS_TELEMETRY_DRIVE_RIGHT_CURRENT].api_parameters[4].parameter = GlobalFunctions.Convert_ushort_to_short(GlobalFunctions.Convert_byte_array_to_ushort_value(incoming_packet, API_MSG_TYPE_RS_TELEMETRY_ROBOT_BUTTONS));
-                    Response_info[API_MSG_TYPE_RS_TELEMETRY_DRIVE_RIGHT_CURRENT].api_parameters[5].parameter = GlobalFunctions.Convert_ushort_to_short(GlobalFunctions.Convert_byte_array_to_ushort_value(incoming_packet, API_MSG_TYPE_RS_TELEMETRY_SOFTWARE_VERSION_RELEASE_ID));
-                    Response_info[API_MSG_TYPE_RS_TELEMETRY_DRIVE_RIGHT_CURRENT].api_parameters[6].parameter = GlobalFunctions.Convert_ushort_to_short(GlobalFunctions.Convert_byte_array_to_ushort_value(incoming_packet, API_MSG_TYPE_RS_TELEMETRY_HARDWARE_VERSION_ID));
+                    Response_info[Manager.Get_robot_api_message_id("miscellaneous")].api_parameters[1].parameter = incoming_packet[8];
+                    Response_info[Manager.Get_robot_api_message_id("miscellaneous")].api_parameters[2].parameter = GlobalFunctions.Convert_byte_array_to_ushort_value(incoming_packet, 9);
+                    Response_info[Manager.Get_robot_api_message_id("miscellaneous")].api_parameters[3].parameter = GlobalFunctions.Convert_byte_array_to_ushort_value(incoming_packet, 11);
+                    Response_info[Manager.Get_robot_api_message_id("miscellaneous")].api_parameters[4].parameter = GlobalFunctions.Convert_ushort_to_short(GlobalFunctions.Convert_byte_array_to_ushort_value(incoming_packet, 13));
+                    Response_info[Manager.Get_robot_api_message_id("miscellaneous")].api_parameters[5].parameter = GlobalFunctions.Convert_ushort_to_short(GlobalFunctions.Convert_byte_array_to_ushort_value(incoming_packet, 15));
+                    Response_info[Manager.Get_robot_api_message_id("miscellaneous")].api_parameters[6].parameter = GlobalFunctions.Convert_ushort_to_short(GlobalFunctions.Convert_byte_array_to_ushort_value(incoming_packet, 17));
                     break;
                 case MiscellaneousType.coprocessor_get_version:
-                    Response_info[API_MSG_TYPE_RS_TELEMETRY_DRIVE_RIGHT_CURRENT].api_parameters[1].parameter = GlobalFunctions.Convert_byte_array_to_ushort_value(incoming_packet, 8);
-                    Response_info[API_MSG_TYPE_RS_TELEMETRY_DRIVE_RIGHT_CURRENT].api_parameters[2].parameter = incoming_packet[10];
-                    Response_info[API_MSG_TYPE_RS_TELEMETRY_DRIVE_RIGHT_CURRENT].api_parameters[3].parameter = incoming_packet[11];
+                    Response_info[Manager.Get_robot_api_message_id("miscellaneous")].api_parameters[1].parameter = GlobalFunctions.Convert_byte_array_to_ushort_value(incoming_packet, 8);
+                    Response_info[Manager.Get_robot_api_message_id("miscellaneous")].api_parameters[2].parameter = incoming_packet[10];
+                    Response_info[Manager.Get_robot_api_message_id("miscellaneous")].api_parameters[3].parameter = incoming_packet[11];
                     break;
             }
         }
