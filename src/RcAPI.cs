@@ -11,14 +11,14 @@ namespace Server {
         public override void Analyze_incoming_bit_message(byte[] incoming_packet) {
             // The word at byte offset 6 is stored unsigned, unlike the signed parameters that
             // follow.
-            Response_info[(int)Manager.Get_robot_api_message_id("bit")].api_parameters[0].parameter = GlobalFunctions.Convert_byte_array_to_ushort_value(incoming_packet, 6);
+            Response_info[Manager.Get_robot_api_message_id("bit")].api_parameters[0].parameter = GlobalFunctions.Convert_byte_array_to_ushort_value(incoming_packet, 6);
 
             if (Manager.Robot_info.Robot_configuration >= 4)   // Robots with signalling firmware send the full BIT message
             {
                 /* Each Bit Message contains integer parametes and given byte */
                 /* First convert integer parameters to 16 bit shorts for calculations */
                 int Int_param_count = GlobalFunctions.Convert_byte_array_to_ushort_value(incoming_packet, 8);
-                int Bit_param_count = Response_info[(int)Manager.Get_robot_api_message_id("bit")].api_parameters.Count();
+                int Bit_param_count = Response_info[Manager.Get_robot_api_message_id("bit")].api_parameters.Count();
                 // Number of 16-bit words after the 8-byte header; for example, a 20-byte packet
                 // gives (20 - 8) / 2 = 6.
                 int Packet_param_count = (incoming_packet.Length - 8) / 2;
@@ -26,14 +26,14 @@ namespace Server {
                 // in parameter 1. The other two bounds keep short packets and short parameter
                 // lists from overrunning.
                 for (int i = 0; i <= Int_param_count && i < Packet_param_count && i + 1 < Bit_param_count; i++) {
-                    Response_info[(int)Manager.Get_robot_api_message_id("bit")].api_parameters[i + 1].parameter = GlobalFunctions.Convert_ushort_to_short(GlobalFunctions.Convert_byte_array_to_ushort_value(incoming_packet, 8 + i * 2));
+                    Response_info[Manager.Get_robot_api_message_id("bit")].api_parameters[i + 1].parameter = GlobalFunctions.Convert_ushort_to_short(GlobalFunctions.Convert_byte_array_to_ushort_value(incoming_packet, 8 + i * 2));
                 }
-                long Output_param_count = Response_info[(int)Manager.Get_robot_api_message_id("bit")].api_parameters[1].parameter;
-                long Input_param_count = Response_info[(int)Manager.Get_robot_api_message_id("bit")].api_parameters[2].parameter;
+                long Output_param_count = Response_info[Manager.Get_robot_api_message_id("bit")].api_parameters[1].parameter;
+                long Input_param_count = Response_info[Manager.Get_robot_api_message_id("bit")].api_parameters[2].parameter;
 
                 /* 32 bit test codes */
-                long Test_errors = (Response_info[(int)Manager.Get_robot_api_message_id("bit")].api_parameters[3].parameter & 0xffff) << 16 | (Response_info[(int)Manager.Get_robot_api_message_id("bit")].api_parameters[4].parameter & 0xffff);
-                long Test_warnings = (Response_info[(int)Manager.Get_robot_api_message_id("bit")].api_parameters[5].parameter & 0xffff) << 16 | (Response_info[(int)Manager.Get_robot_api_message_id("bit")].api_parameters[6].parameter & 0xffff);
+                long Test_errors = (Response_info[Manager.Get_robot_api_message_id("bit")].api_parameters[3].parameter & 0xffff) << 16 | (Response_info[Manager.Get_robot_api_message_id("bit")].api_parameters[4].parameter & 0xffff);
+                long Test_warnings = (Response_info[Manager.Get_robot_api_message_id("bit")].api_parameters[5].parameter & 0xffff) << 16 | (Response_info[Manager.Get_robot_api_message_id("bit")].api_parameters[6].parameter & 0xffff);
 
                 /* Lists used to print parameters */
                 List<string> Parameter_name = new List<string>();
@@ -57,7 +57,7 @@ namespace Server {
                         // input_params[1], so entry 0 is never shown.
                         for (int i = 0; i < Input_param_count && i + 1 < param_list.input_params.Count() && i + 7 < Bit_param_count; i++) {
                             Parameter_name.Add(param_list.input_params[i + 1].param_name);
-                            Parameter_value.Add(Response_info[(int)Manager.Get_robot_api_message_id("bit")].api_parameters[i + 7].parameter.ToString());
+                            Parameter_value.Add(Response_info[Manager.Get_robot_api_message_id("bit")].api_parameters[i + 7].parameter.ToString());
                         }
                     }
                 }
@@ -69,7 +69,7 @@ namespace Server {
                         // signed short.
                         for (int i = 0; i < param_list.output_param_names.Count && i + Input_param_count + 7 >= 0 && i + Input_param_count + 7 < Bit_param_count; i++) {
                             Parameter_name.Add(param_list.output_param_names[i]);
-                            Parameter_value.Add(Response_info[(int)Manager.Get_robot_api_message_id("bit")].api_parameters[i + Input_param_count + 7].parameter.ToString());
+                            Parameter_value.Add(Response_info[Manager.Get_robot_api_message_id("bit")].api_parameters[i + Input_param_count + 7].parameter.ToString());
                         }
                     }
                 }
@@ -80,7 +80,7 @@ namespace Server {
             {
                 // Older firmware sends only the word in parameter 0, which is passed on as the
                 // error code with no warnings and no name or value lists.
-                Manager.Test_result_handler(Bit_test_id, null, null, Response_info[(int)Manager.Get_robot_api_message_id("bit")].api_parameters[0].parameter, 0, false);
+                Manager.Test_result_handler(Bit_test_id, null, null, Response_info[Manager.Get_robot_api_message_id("bit")].api_parameters[0].parameter, 0, false);
             }
 
         }

@@ -469,9 +469,9 @@ namespace Server
                         case 30:
                             // For message 30, byte 3 is the API message id being answered. It also
                             // indexes Response_info, so it must fall within that list.
-                            int message_return_id = incoming_packet[3];
+                            int message_return_id = incoming_packet[GlobalVariables.OFFSET_ROBOT_API_MESSAGE_ID];
                             uart_connection_type.Set();
-                            switch (Manager.Get_robot_api_message_id(incoming_packet[3]))
+                            switch (Manager.Get_robot_api_message_id(incoming_packet[GlobalVariables.OFFSET_ROBOT_API_MESSAGE_ID]))
                             {
                                 case "a2d":
                                     Analyze_incoming_a2d_message(incoming_packet);
@@ -527,8 +527,8 @@ namespace Server
                             Manager.Api_params_returned.Set();
                             // The echoed packet ids are kept per message id so callers can match
                             // replies to requests.
-                            Response_info[message_return_id].packet_id[0] = incoming_packet[4];
-                            Response_info[message_return_id].packet_id[1] = incoming_packet[5];
+                            Response_info[message_return_id].packet_id[0] = incoming_packet[GlobalVariables.OFFSET_ROBOT_API_PACKET_ID1];
+                            Response_info[message_return_id].packet_id[1] = incoming_packet[GlobalVariables.OFFSET_ROBOT_API_PACKET_ID2];
                             break;
                         default:
                             break;
@@ -563,7 +563,7 @@ namespace Server
         /// </summary>
         public virtual void Analyze_incoming_eeprom_params_get_message(byte[] incoming_packet, int message_id)
         {
-            if (incoming_packet[4] == Packet_id_1 && incoming_packet[5] == Packet_id_2)
+            if (incoming_packet[GlobalVariables.OFFSET_ROBOT_API_PACKET_ID1] == Packet_id_1 && incoming_packet[GlobalVariables.OFFSET_ROBOT_API_PACKET_ID2] == Packet_id_2)
             {
                 int parameter_index = 1;
 
@@ -983,12 +983,13 @@ namespace Server
         /// <summary>
         /// Builds a frame: start, length, 30, message id, packet id 1, packet id 2, a payload that
         /// depends on the message, then the checksum. Packet ids 0/0 are replaced by random ones
-        /// that are also saved as the expected reply ids, except for message ids 22 and 15.
+        /// that are also saved as the expected reply ids, except for the miscellaneous and
+        /// robot_configuration messages.
         /// </summary>
         public virtual byte[] Robot_prepare_packet_to_send(int message_id, byte packet_id1 = 0, byte packet_id2 = 0, List<byte> parameters = null, int parameter_id = 0, byte bitmap = 0)
         {
             List<byte> outgoing_packets = new List<byte>();
-            if (packet_id1 == 0 && packet_id2 == 0 && message_id != 22 && message_id != 15)
+            if (packet_id1 == 0 && packet_id2 == 0 && message_id != Manager.Get_robot_api_message_id("miscellaneous") && message_id != Manager.Get_robot_api_message_id("robot_configuration"))
             {
                 // A new Random is seeded from the clock, so calls very close together can produce
                 // the same id pair.
