@@ -85,7 +85,6 @@ namespace Server.API
         public override void Update_row(string table_name, string[] columns_names, string[] cells_values, string column_id_name, string row_id)
         {
             var set_string = string.Empty;
-            var insert_string = string.Empty;
             uint i = 0;
 
             foreach (string column in columns_names)
@@ -278,9 +277,8 @@ namespace Server.API
 
             DataSet dataSet = new DataSet();
             DataTable dataTable = new DataTable();
-            DataTable dataTable2 = new DataTable();
 
-            List<object> ModelsList = new List<object>();
+            List<object> all_tables_names_list = new List<object>();
 
             // Jet has no sys.Tables: the provider's tables rowset lists the user tables.
             DataView tables = ole_db_params.Connection.GetOleDbSchemaTable(OleDbSchemaGuid.Tables, new object[] { null, null, null, "TABLE" }).DefaultView;
@@ -295,7 +293,7 @@ namespace Server.API
             int i = 0;
             foreach (DataRow dr in rows)
             {
-                ModelsList.Add(rows[i][0]);
+                all_tables_names_list.Add(rows[i][0]);
                 i++;
             }
 
@@ -304,7 +302,7 @@ namespace Server.API
 
             Disconnect();
 
-            return ModelsList.Select(x => Convert.ToString(x)).ToArray();
+            return all_tables_names_list.Select(x => Convert.ToString(x)).ToArray();
         }
 
         public override DataTable Get_all_column_names(string table_name)

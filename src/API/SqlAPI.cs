@@ -92,7 +92,6 @@ namespace Server.API
         {
             // Form column names
             string column_names_string = string.Empty;
-            string cell_values_string = string.Empty;
 
             uint i = 0;
 
@@ -389,7 +388,7 @@ namespace Server.API
             DataTable dt = new DataTable();
 
             sql_params.Select_command.Connection = sql_params.Connection;
-            sql_params.Select_command.CommandText = "select ["+"column_name]"+" from Information_schema.columns WHERE ["+"TABLE_NAME]"+" = @table_name";
+            sql_params.Select_command.CommandText = "select [column_name] from Information_schema.columns WHERE [TABLE_NAME] = @table_name";
             sql_params.Select_command.Parameters.AddWithValue("@table_name", table_name ?? string.Empty);
             sql_params.Data_adapter.SelectCommand = sql_params.Select_command;
             ((System.ComponentModel.ISupportInitialize)(dataset)).BeginInit();
