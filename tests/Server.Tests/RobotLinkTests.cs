@@ -12,7 +12,7 @@ using Xunit;
 namespace Server.Tests
 {
     /// <summary>
-    /// The robot-link jobs end to end: the library's ComPort on a virtual serial line, or its
+    /// The robot link end to end: the library's ComPort on a virtual serial line, or its
     /// HttpClientDevice, against the stand-in robot.
     /// </summary>
     public class RobotLinkTests
@@ -82,18 +82,18 @@ namespace Server.Tests
             {
                 RsAPI rs = Found_rs(line);
                 Assert.Equal(1500, Read_parameter(rs, 60));
-                Assert.Equal(1500, Manager.Response_info[6].api_parameters[60].parameter);
+                Assert.Equal(1500, Manager.Response_info[(int)RsAPI.ApiMessageId.eeprom_param_get].api_parameters[60].parameter);
                 Assert.Equal(1500, Manager.Get_robot_eeprom_parameter_value_by_index(60));
 
                 // The debug bitmap reply lands under its own id, not the one asked for before.
                 rs.Eeprom_params_received.Reset();
                 rs.Robot_get_debug_misc_bitmap(61);
                 Assert.True(rs.Eeprom_params_received.WaitOne(2000));
-                Assert.Equal(-4, Manager.Response_info[6].api_parameters[61].parameter);
-                Assert.Equal(1500, Manager.Response_info[6].api_parameters[60].parameter);
+                Assert.Equal(-4, Manager.Response_info[(int)RsAPI.ApiMessageId.eeprom_param_get].api_parameters[61].parameter);
+                Assert.Equal(1500, Manager.Response_info[(int)RsAPI.ApiMessageId.eeprom_param_get].api_parameters[60].parameter);
 
-                Assert.True(rs.Robot_get_eeprom_params(25, 60, 62, false, true));
-                Assert.Equal(new long[] { 3, 1500, -4, 0 }, Manager.Response_info[25].api_parameters.Take(4).Select(p => p.parameter));
+                Assert.True(rs.Robot_get_eeprom_params((int)RsAPI.ApiMessageId.eeprom_params_get, 60, 62, false, true));
+                Assert.Equal(new long[] { 3, 1500, -4, 0 }, Manager.Response_info[(int)RsAPI.ApiMessageId.eeprom_params_get].api_parameters.Take(4).Select(p => p.parameter));
 
                 Assert.True(rs.Robot_set_eeprom_param(60, 1750, true));
                 Assert.Equal(1750, Read_parameter(rs, 60));
@@ -143,19 +143,19 @@ namespace Server.Tests
             {
                 RsAPI rs = Found_rs(line);
                 rs.Robot_get_analog_data();
-                Assert.True(RobotLine.Until(() => Manager.Response_info[1].api_parameters[1].parameter == 2000));
-                Assert.Equal(100, Manager.Response_info[1].api_parameters[0].parameter);
+                Assert.True(RobotLine.Until(() => Manager.Response_info[(int)RsAPI.ApiMessageId.a2d].api_parameters[1].parameter == 2000));
+                Assert.Equal(100, Manager.Response_info[(int)RsAPI.ApiMessageId.a2d].api_parameters[0].parameter);
 
                 rs.Robot_packet_send(rs.Robot_prepare_packet_to_send((int)RsAPI.ApiMessageId.special_information, 0, 0, null, 2));
-                Assert.True(RobotLine.Until(() => Manager.Response_info[28].api_parameters[3].parameter == -6));
-                Assert.Equal(new long[] { 2, 2, 5 }, Manager.Response_info[28].api_parameters.Take(3).Select(p => p.parameter));
+                Assert.True(RobotLine.Until(() => Manager.Response_info[(int)RsAPI.ApiMessageId.special_information].api_parameters[3].parameter == -6));
+                Assert.Equal(new long[] { 2, 2, 5 }, Manager.Response_info[(int)RsAPI.ApiMessageId.special_information].api_parameters.Take(3).Select(p => p.parameter));
 
                 Assert.True(rs.Robot_get_rom_crc(true));
-                Assert.Equal(48879, Manager.Response_info[34].api_parameters[0].parameter);
+                Assert.Equal(48879, Manager.Response_info[(int)RsAPI.ApiMessageId.rom_memory_test].api_parameters[0].parameter);
 
                 rs.Robot_send_miscellaneous((int)Management.MiscellaneousType.robot_state, new List<byte>());
-                Assert.True(RobotLine.Until(() => Manager.Response_info[22].api_parameters[0].parameter == 14));
-                Assert.Equal(new long[] { 14, 2, 1, 0, 1, 1, 0, 1, 1, 5, 3, 0x85, 0x0102, 0x0304 }, Manager.Response_info[22].api_parameters.Take(14).Select(p => p.parameter));
+                Assert.True(RobotLine.Until(() => Manager.Response_info[(int)RsAPI.ApiMessageId.miscellaneous].api_parameters[0].parameter == 14));
+                Assert.Equal(new long[] { 14, 2, 1, 0, 1, 1, 0, 1, 1, 5, 3, 0x85, 0x0102, 0x0304 }, Manager.Response_info[(int)RsAPI.ApiMessageId.miscellaneous].api_parameters.Take(14).Select(p => p.parameter));
             }
         }
 
@@ -340,7 +340,7 @@ namespace Server.Tests
                 using (FileStream robot_end = new FileStream(line.Robot_end, FileMode.Open, FileAccess.Write, FileShare.ReadWrite, 1))
                     robot_end.Write(robot_bytes, 0, robot_bytes.Length);
 
-                Assert.True(RobotLine.Until(() => Manager.Response_info[34].api_parameters[0].parameter == 0x1234));
+                Assert.True(RobotLine.Until(() => Manager.Response_info[(int)RsAPI.ApiMessageId.rom_memory_test].api_parameters[0].parameter == 0x1234));
                 Assert.Equal(GlobalVariables.RobotType.RS_robot, Manager.Robot_info.Robot_type);
                 Assert.Equal(4, Manager.Robot_info.Mainboard_version);
             }

@@ -8,7 +8,7 @@ using Xunit;
 namespace Server.Tests
 {
     /// <summary>
-    /// The protocol rules the robot jobs rest on, through RsAPI and RcAPI with no port open.
+    /// The protocol rules the robot link rests on, through RsAPI and RcAPI with no port open.
     /// </summary>
     public class RobotProtocolTests
     {
@@ -23,8 +23,8 @@ namespace Server.Tests
             Assert.Equal((byte)~frame.Take(9).Sum(b => b), frame[9]);
 
             // Random ids: five requests in a row don't all get 0/0.
-            Assert.Contains(Enumerable.Range(0, 5).Select(i => rs.Robot_prepare_packet_to_send(5)), f => f[4] != 0 || f[5] != 0);
-            foreach (int fixed_id in new[] { 15, 22 })
+            Assert.Contains(Enumerable.Range(0, 5).Select(i => rs.Robot_prepare_packet_to_send((int)RsAPI.ApiMessageId.dummy)), f => f[4] != 0 || f[5] != 0);
+            foreach (int fixed_id in new[] { (int)RsAPI.ApiMessageId.robot_configuration, (int)RsAPI.ApiMessageId.miscellaneous })
             {
                 byte[] fixed_frame = rs.Robot_prepare_packet_to_send(fixed_id, 0, 0, new List<byte>() { 60 }, 0);
                 Assert.Equal(0, fixed_frame[4] | fixed_frame[5]);
@@ -48,7 +48,7 @@ namespace Server.Tests
             Assert.Equal(3, Manager.Robot_info.Software_configuration_id);
             Assert.Equal(300, Manager.Robot_info.Software_release_id);
             Assert.Equal(9, Manager.Robot_info.Mainboard_version);
-            Assert.Equal(2, Manager.Response_info[15].api_parameters[0].parameter);
+            Assert.Equal(2, Manager.Response_info[(int)RsAPI.ApiMessageId.robot_configuration].api_parameters[0].parameter);
         }
 
         [Fact]
@@ -58,7 +58,7 @@ namespace Server.Tests
 
             rs.Analyze_incoming_communication_packet(TestFrames.Frame(30, 22, 0, 0, 0, 14, 0xB6, 0x1D, 0x85, 1, 2, 3, 4));
 
-            long[] slots = Manager.Response_info[22].api_parameters.Take(14).Select(p => p.parameter).ToArray();
+            long[] slots = Manager.Response_info[(int)RsAPI.ApiMessageId.miscellaneous].api_parameters.Take(14).Select(p => p.parameter).ToArray();
             Assert.Equal(new long[] { 14, 2, 1, 0, 1, 1, 0, 1, 1, 5, 3, 0x85, 0x0102, 0x0304 }, slots);
         }
 
@@ -69,8 +69,8 @@ namespace Server.Tests
 
             rs.Analyze_incoming_communication_packet(TestFrames.Frame(30, 22, 0, 0, 0, 4, 0xFF, 0xFE, 0x00, 0x07));
 
-            Assert.Equal(-2, Manager.Response_info[22].api_parameters[1].parameter);
-            Assert.Equal(7, Manager.Response_info[22].api_parameters[2].parameter);
+            Assert.Equal(-2, Manager.Response_info[(int)RsAPI.ApiMessageId.miscellaneous].api_parameters[1].parameter);
+            Assert.Equal(7, Manager.Response_info[(int)RsAPI.ApiMessageId.miscellaneous].api_parameters[2].parameter);
         }
 
         [Theory]
